@@ -1,0 +1,124 @@
+using System;
+using System.Collections;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Xml;
+using Microsoft.Win32;
+using Drasazo.Applicare.DotNetAgent.Core.Control.Native;
+using Drasazo.Applicare.DotNetAgent.Core.Logging;
+
+namespace Drasazo.Applicare.DotNetAgent.Core.Control
+{
+    /// <summary>
+    /// Finds the account the ASP.NET worker runs under and edits that account's per-user
+    /// environment in the registry.
+    /// </summary>
+    public class AccountManager
+    {
+        /// <summary>
+        /// Only the first processModel with a userName counts. "machine" maps to ASPNET and SYSTEM
+        /// gives null. With no such attribute, or on any read failure, the result is ASPNET.
+        /// </summary>
+        public string GetAccountName()
+        {
+            try
+            {
+                var xmlDocument = new XmlDocument();
+                var runtimeDirectory = RuntimeEnvironment.GetRuntimeDirectory();
+                var machineConfigurationPath = Path.Combine(runtimeDirectory, @"CONFIG\machine.config");
+                xmlDocument.Load(machineConfigurationPath);
+
+                var processModelElements = xmlDocument.GetElementsByTagName("processModel");
+                for (var i = 0; i < processModelElements.Count; ++i)
+                {
+                    var attributes = processModelElements[i].Attributes;
+                    var userNameAttribute = attributes["userName"];
+                    if (userNameAttribute != null)
+                    {
+                        var userName = userNameAttribute.InnerText;
+                        if (userName.Equals("machine", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            return "ASPNET";
+                        }
+                        if (userName.Equals("SYSTEM", StringComparison.InvariantCultureIgnoreCase))
+                        {
+                            return null;
+                        }
+                        return userName;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                LoggerWrapper.Instance.LogException(exception, EventLogEntryType.Warning);
+            }
+
+            return "ASPNET";
+        }
+
+        public string LookupAccountSid(string accountName)
+        {
+            var nameLength = 0;
+            var data = new byte[nameLength];
+
+            var domainLength = 0;
+            var invalidDomainName = new StringBuilder();
+            var use = 0;
+
+            NativeMethods.LookupAccountName(Environment.MachineName, accountName, data, ref nameLength, invalidDomainName, ref domainLength, out use); // Retrieve nameLength and domainLength so as to allocate correct size buffers
+            data = new byte[nameLength];
+            invalidDomainName = new StringBuilder(domainLength);
+
+            string accountSid = null;
+            IntPtr array;
+            // A SID string comes back only if the second lookup and the conversion both succeed;
+            // otherwise the result is null.
+            if (NativeMethods.LookupAccountName(Environment.MachineName, accountName, data, ref nameLength, invalidDomainName, ref domainLength, out use) && NativeMethods.ConvertSidToStringSidW(data, out array))
+            {
+                try
+                {
+                    accountSid = Marshal.PtrToStringUni(array);
+                }
+                finally
+                {
+                    // Windows allocates the string buffer, and it must be released with LocalFree
+                    // once it has been copied.
+                    NativeMethods.LocalFree(array);
+                }
+            }
+            return accountSid;
+        }
+
+        public void AppendEnvironmentVariables(string accountSid, StringDictionary variables)
+        {
+            // HKEY_USERS holds only loaded profile hives. If the key cannot be opened, nothing is
+            // written.
+            var root = Registry.Users;
+            var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true);
+            if (localMachineKey != null)
+            {
+                foreach (DictionaryEntry variable in variables)
+                {
+                    localMachineKey.SetValue((string)variable.Key, variable.Value);
+                }
+            }
+        }
+
+        public void RemoveEnvironmentVariables(string accountSid, StringDictionary variables)
+        {
+            var root = Registry.Users;
+            var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true);
+            if (localMachineKey != null)
+            {
+                foreach (DictionaryEntry variable in variables)
+                {
+                    // false makes a missing value be ignored instead of throwing.
+                    localMachineKey.DeleteValue((string)variable.Key, false);
+                }
+            }
+        }
+    }
+}
