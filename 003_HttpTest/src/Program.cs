@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
+using Drasazo.Applicare.DotNetAgent.Core.Extensions;
 
 namespace HttpTest
 {

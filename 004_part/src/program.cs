@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Text;
+using Drasazo.Applicare.DotNetAgent.Core.Extensions;
 
 
 class Program 

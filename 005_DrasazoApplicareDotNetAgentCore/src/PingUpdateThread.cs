@@ -37,6 +37,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         private static String INT_PKGS_SAVE = null;
         public static ServerInfo serverInfo = null;
         public static String ALERTS_DEF = null;
+        private static String NETWORK_SNAP = null;
+        private static String PROCESS_SNAP = null;
         public static long clientId = 0;
         private static ThreadStart ap;
         /// <summary>
@@ -134,6 +136,22 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             {
                                 new Thread(getIntellitracePackagesConfig).Start();
                                 INT_PKGS_SAVE = modifiedInfo.INT_PKGS_SAVE;
+                            }
+
+                            if (ALERTS_DEF != modifiedInfo.ALERTS_DEF)
+                            {
+                                ALERTS_DEF = modifiedInfo.ALERTS_DEF;
+                                new Thread(new AlertsMonitorJob().updateAlerts).Start();
+                            }
+
+                            if (NETWORK_SNAP != modifiedInfo.NETWORK_SNAP && takeNetworkSnapsAndPost())
+                            {
+                                NETWORK_SNAP = modifiedInfo.NETWORK_SNAP;
+                            }
+
+                            if (PROCESS_SNAP != modifiedInfo.PROCESS_SNAP && takeProcessesSnapAndPost())
+                            {
+                                PROCESS_SNAP = modifiedInfo.PROCESS_SNAP;
                             }
                         }
 
@@ -601,6 +619,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             else if (name.Equals("CONFIG"))
                             {
                                 conInfo.CONFIG = val;
+                            }
+                            else if (name.Equals("ASPECTS"))
+                            {
+                                conInfo.ASPECTS = val;
                             }
                         }
                     }

@@ -44,6 +44,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         /// </summary>
         private static PipeSecurity CreatePipeSecurity()
         {
+            // Pipes elsewhere than Windows (Unix sockets under Mono) take no access rules.
+            if (System.Environment.OSVersion.Platform != System.PlatformID.Win32NT) return null;
             PipeSecurity security = new PipeSecurity();
             PipeAccessRule authenticatedUsersRule = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow);
             PipeAccessRule ownerRule = new PipeAccessRule(WindowsIdentity.GetCurrent().Owner, PipeAccessRights.FullControl, AccessControlType.Allow);

@@ -32,6 +32,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 		private readonly ApplicareDataAdapter _dataAdapter;
 
+		private readonly InternetInformationServiceActivator _activator;
+
 		public static long sessionId;
 
 		public static String serverName = MachineNameProvider.MachineName;
@@ -41,9 +43,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		{
 			System.Net.ServicePointManager.ServerCertificateValidationCallback =
 				 (senderX, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None; };
-			InternetInformationServiceFactory.CreateCurrent();
+			var internetInformationService = InternetInformationServiceFactory.CreateCurrent();
 
-			new ProfilingEnvironment(); //ensure environment is set
+			_activator = new InternetInformationServiceActivator(internetInformationService, new ProfilingEnvironment()); //ensure environment is set
 
 			XmlConfigurator.Configure();
 
@@ -149,6 +151,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 						" 'eum.beacon' (agent beacon url) or" +
 						" 'applicare.address' (applicare url) are not defined");
 				}
+				_activator.Activate();
 			}
 			catch (Exception e)
 			{
@@ -158,6 +161,16 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 		public void Stop()
 		{
+			// Dispose calls Stop again; an inactive activator (MinValue) is left alone.
+			try
+			{
+				if (_activator.ActivateTime != DateTime.MinValue)
+					_activator.Deactivate();
+			}
+			catch (Exception e)
+			{
+				log.Info(" Error while deactivating the activator " + e);
+			}
 			try
 			{
 				_dataLocator.Clear();
@@ -221,7 +234,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		}
 
 		public ManagementInfoData getCurrentAppserverData(){
-				ManagementInfoData obj = MemoryStats.getInstance().getCurrentManagementInfoData();
+				MemoryStats obj = MemoryStats.getInstance().getCurrentManagementInfoData();
 				return obj.calcAppServerData();
 		}
 
@@ -449,6 +462,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 				wr.Timeout = 15000;
 				wr.Method = "POST";
 				wr.ContentType = "text/plain";
+				wr.ContentLength = 0;
 				HttpWebResponse resp = (HttpWebResponse) wr.GetResponse();
 				resp.Close();
 
@@ -752,6 +766,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 						wr.Timeout = 15000;
 						wr.Method = "POST";
 						wr.ContentType = "text/plain";
+						wr.ContentLength = 0;
 						HttpWebResponse resp = (HttpWebResponse) wr.GetResponse();
 						StreamReader sr = new StreamReader(resp.GetResponseStream());
 

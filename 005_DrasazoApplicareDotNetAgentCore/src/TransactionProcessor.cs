@@ -10,7 +10,6 @@ using Drasazo.Applicare.DotNetAgent.Core.Logging;
 using log4net.Core;
 using log4net;
 using Drasazo.Applicare.DotNetAgent.Core.Transactions;
-using Drasazo.Applicare.DotNetAgent.Core.Http;
 using Drasazo.Applicare.DotNetAgent.Core.Serialization;
 using Drasazo.Applicare.DotNetAgent.Core.Model;
 using Drasazo.Applicare.DotNetAgent.Core.Stats;
@@ -124,6 +123,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         // Posting runs on a new thread each minute so a slow collector, bounded by
                         // the 15 second timeout, does not delay the loop.
                         new Thread(postHeapData).Start();
+                        new Thread(postOsData).Start();
                         _appServerHistoryStorage.add(MemoryStats.getInstance().getCurrentManagementInfoData().calcAppServerData());
 
                     }

@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using System.ServiceProcess;
 
 namespace Drasazo.Applicare.DotNetAgent.Core.Control
 {

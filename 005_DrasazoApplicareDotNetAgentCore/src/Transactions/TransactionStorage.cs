@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Drasazo.Applicare.DotNetAgent.Core.Extensions;
-using Drasazo.Applicare.DotNetAgent.Core.MicroProfiler;
 using log4net;
 using Drasazo.Applicare.DotNetAgent.Core.Logging;
 using Drasazo.Applicare.DotNetAgent.Core.Model;
 using System.Linq;
 using System.Runtime.Serialization.Formatters;
-using Drasazo.Applicare.DotNetAgent.Core.Util;
 using Drasazo.Applicare.DotNetAgent.Core.Serialization;
 
 namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
@@ -36,6 +34,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
             locator = (ProfilerDataLocator)dataLocator;
             _sqlTransactions = new SqlTransactionCollection();
             webServiceTransactions = new WebServiceTransactionCollection();
+            sqlconnectionTransactions = new SqlConnectionTransactionCollection();
+            Directory.CreateDirectory("http");
+            Directory.CreateDirectory("sql");
             _prebranch = new List<Transaction>();
             _intellitraceErrors = new List<IntellitraceError>();
             _counterData = new Dictionary<string, List<Applicare.DotNetAgent.Core.Model.Counter>>();

@@ -1,0 +1,13 @@
+/* Stand-in for the Windows service manager process (services.exe): the web server activation
+ * looks for a process named "services". Mono names a process after its executable file (not
+ * argv[0]), so this is a program built to a file named "services" that only waits until killed.
+ *   cc -o stubs/services/bin/services stubs/services/services.c   (bin/ is git-ignored)
+ *   stubs/services/bin/services &
+ */
+#include <unistd.h>
+
+int main(void)
+{
+	for (;;)
+		pause();
+}
