@@ -173,6 +173,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                         webRequest1.Timeout = 15000;
                                         webRequest1.Headers.Add("token", "<AGENT_TOKEN>");
                                         webRequest1.Method = "POST";
+                                        webRequest1.ContentLength = 0;
                                         HttpWebResponse httpResponse1 = (HttpWebResponse)webRequest1.GetResponse();
                                         StreamReader sr1 = new StreamReader(httpResponse1.GetResponseStream());
                                         string jsonString = sr1.ReadToEnd();

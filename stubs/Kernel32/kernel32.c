@@ -20,7 +20,6 @@ static int count;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static sem_t posted;
 static volatile sig_atomic_t pending[2];
-static struct sigaction saved[2];
 static int installed, started;
 static const int signals[2] = { SIGINT, SIGTERM };
 
@@ -39,7 +38,10 @@ static void set_actions(int install)
 	sa.sa_handler = on_signal;
 	sa.sa_flags = SA_RESTART;
 	for (i = 0; i < 2; i++)
-		sigaction(signals[i], install ? &sa : &saved[i], install ? &saved[i] : NULL);
+		if (install)
+			sigaction(signals[i], &sa, NULL);
+		else
+			signal(signals[i], SIG_DFL);
 	installed = install;
 }
 
