@@ -12,10 +12,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
         public SqlTransaction(string token, string preparedQuery, string sql, DateTime startTime, uint time, TransactionException exception, string scope)
             : base(token, preparedQuery, null, TransactionType.Sql, scope, startTime, time, exception, new Dictionary<string, string>())
         {
-            Sql = sql;
         }
-
-        public string Sql { get; private set; }
 
         public string DataSource { get { return DbName; } }
     }
