@@ -137,17 +137,20 @@ namespace DotNetAgent.Tests
 			_listener.Start();
 			new Thread(() =>
 			{
-				try
+				while (true)
 				{
-					while (true)
+					HttpListenerContext c;
+					try { c = _listener.GetContext(); }
+					catch (Exception) { return; }
+					// One failed answer must not stop the server.
+					try
 					{
-						var c = _listener.GetContext();
 						var b = Encoding.UTF8.GetBytes(answer(c.Request));
 						c.Response.OutputStream.Write(b, 0, b.Length);
 						c.Response.Close();
 					}
+					catch (Exception) { }
 				}
-				catch (Exception) { }
 			}) { IsBackground = true }.Start();
 		}
 
