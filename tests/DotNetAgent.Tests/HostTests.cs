@@ -71,7 +71,7 @@ namespace DotNetAgent.Tests
 			}
 		}
 
-		// Job 1: mono-service starts the service host (channel open, ping sent); TERM runs OnStop,
+		// Job 1: mono-service starts the service host (ping sent, remote calls served); TERM runs OnStop,
 		// which clears the traces and closes the channel, and mono-service removes its lock file.
 		[Fact]
 		public void Service_host_starts_and_stops_under_mono_service()
@@ -83,8 +83,10 @@ namespace DotNetAgent.Tests
 				Copy("001_DrasazoApplicareDotNetAgentWinSe", "WinServer.exe"));
 			try
 			{
-				Assert.True(Eventually(() => File.Exists(lockFile) && File.Exists(Channel) && Count("ping") > 0), Output);
-				Assert.Equal(".Net", Dashboard("TestPing"));
+				// updateAgentSession is OnStart's last call; mono-service takes TERM only once OnStart
+				// has returned.
+				Assert.True(Eventually(() => File.Exists(lockFile) && Count("ping") > 0 && Count("updateAgentSession") > 0), Output);
+				Assert.True(Eventually(() => Dashboard("TestPing") == ".Net"), Output);
 				kill(agent.Id, 15); // SIGTERM
 				Assert.True(Eventually(() => !File.Exists(lockFile) && !File.Exists(Channel) && !Directory.Exists(traces)), Output);
 			}
