@@ -44,17 +44,21 @@ namespace DotNetAgent.Tests
 		string Channel => Path.Combine(Tmp, "DrasazoNetProfilerServer"); // the IPC channel's socket
 		string Output { get { lock (_output) return _output.ToString(); } }
 
-		// Jobs 2, 9 and 15: the console host starts; its ping's ALERTS_DEF and ASPECTS markers make it
-		// fetch the alert definitions and the master configuration (a second time: the start fetches
-		// it too; saved as aop.xml); the dashboard client calls it over the IPC channel and its switch
-		// is saved; SIGINT (Ctrl+C) runs the stop path, which closes the channel.
+		// Jobs 2, 9, 15 and 16: the console host starts and, with the services stand-in running,
+		// writes the profiler variables to W3SVC's Environment value; its ping's ALERTS_DEF and ASPECTS
+		// markers make it fetch the alert definitions and the master configuration (a second time: the
+		// start fetches it too; saved as aop.xml); the dashboard client calls it over the IPC channel
+		// and its switch is saved; SIGINT (Ctrl+C) runs the stop path, which removes the variables and
+		// closes the channel.
 		[Fact]
 		public void Console_host_pings_serves_remote_calls_and_stops_on_ctrl_c()
 		{
+			var services = Process.Start(Path.Combine(Root, "stubs/services/bin/services"));
 			var agent = Mono(_output, Copy("002_DrasazoApplicareDotNetAgentConso", "Console.exe"));
 			try
 			{
 				Assert.True(Eventually(() => Output.Contains("[Applicare .NET Agent] started")), Output);
+				Assert.Contains("<string>COR_ENABLE_PROFILING=0x1</string>", W3svcEnvironment());
 				Assert.True(Eventually(() => Count("ping") > 0 && Count("alertGetDefinitions") > 0 && Count("profConfGetMasterConf") > 1), Output);
 				Assert.Equal(Aop, File.ReadAllText(Path.Combine(Data, "aop.xml")));
 				Assert.Equal("off on", States());
@@ -64,10 +68,12 @@ namespace DotNetAgent.Tests
 				kill(agent.Id, 2); // SIGINT
 				Assert.True(Eventually(() => Output.Contains("Stopping [Applicare .NET Agent]...") && Output.Contains("[Applicare .NET Agent] is stopped")), Output);
 				Assert.True(Eventually(() => !File.Exists(Channel)), "channel still open");
+				Assert.DoesNotContain("COR_ENABLE_PROFILING", W3svcEnvironment());
 			}
 			finally
 			{
 				End(agent);
+				End(services);
 			}
 		}
 
@@ -153,6 +159,13 @@ namespace DotNetAgent.Tests
 		string States()
 		{
 			return string.Join(" ", File.ReadAllLines(Path.Combine(Data, "state")).Select(s => (ProfilerState)Enum.Parse(typeof(ProfilerState), s) == ProfilerState.Enabled ? "on" : "off"));
+		}
+
+		// The service's Environment value in the agent's file-backed registry.
+		string W3svcEnvironment()
+		{
+			var values = Path.Combine(Dir, "registry/LocalMachine/system/currentcontrolset/services/w3svc/values.xml");
+			return File.Exists(values) ? File.ReadAllText(values) : "";
 		}
 
 		string Copy(string project, string exe)

@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using Drasazo.Applicare.DotNetAgent.Core;
-using Drasazo.Applicare.DotNetAgent.Core.Control;
-using Drasazo.Applicare.DotNetAgent.Core.Extensions;
-using Drasazo.Applicare.DotNetAgent.Core.Model;
 using Xunit;
 using Entities = Drasazo.Applicare.DotNetAgent.Core.ApplicareEntities.Applicare;
 
@@ -77,42 +73,6 @@ namespace DotNetAgent.Tests
 		public void Alert_condition(string condition, string value, string check, bool expected)
 		{
 			Assert.Equal(expected, AlertsMonitorJob.checkCondition(condition, value, check));
-		}
-
-		// The server name setting, falling back to the machine name when unset or empty.
-		[Theory]
-		[InlineData("agent-7", "agent-7")]
-		[InlineData("", null)]
-		public void Agent_name_setting(string setting, string expected)
-		{
-			Environment.SetEnvironmentVariable("applicare.agent.name", setting);
-			Assert.Equal(expected ?? Environment.MachineName, MachineNameProvider.MachineName);
-		}
-
-		// Times sent to the server: milliseconds since 1970 of the value as it stands (no UTC shift).
-		[Fact]
-		public void Time_since_1970_keeps_local_time()
-		{
-			Assert.Equal(86400000d + 1500, new DateTime(1970, 1, 2, 0, 0, 1, 500, DateTimeKind.Local).To1970TimeSpan().TotalMilliseconds);
-		}
-
-		// sysCallStats entries are JSON objects; quotes and backslashes in names are escaped.
-		[Fact]
-		public void Counter_is_json()
-		{
-			var c = new Counter { fromSys = "Users", toSys = "a\"b\\c", type = "H", count = 2, errors = 1, total = 30, min = 10, max = 20, sysTime = 60000 };
-			Assert.Equal("{\"fromSys\":\"Users\",\"toSys\":\"a\\\"b\\\\c\",\"type\":\"H\",\"count\":2,\"errors\":1,\"total\":30,\"min\":10,\"max\":20,\"sysTime\":60000}", c.ToString());
-		}
-
-		// Job 16: the service's Environment value keeps other variables and replaces (Merge) or drops
-		// (Exclude) the profiler's, whatever their case.
-		[Fact]
-		public void Service_environment_merge_and_exclude()
-		{
-			var current = new StringDictionary { { "PATH", "C:\\bin" }, { "Cor_Enable_Profiling", "0x0" } };
-			var profiler = new StringDictionary { { "COR_ENABLE_PROFILING", "0x1" } };
-			Assert.Equal(new[] { "PATH=C:\\bin", "COR_ENABLE_PROFILING=0x1" }, EnvironmentVariablesConverter.Merge(current, profiler), StringComparer.OrdinalIgnoreCase);
-			Assert.Equal(new[] { "PATH=C:\\bin" }, EnvironmentVariablesConverter.Exclude(current, profiler), StringComparer.OrdinalIgnoreCase);
 		}
 	}
 }

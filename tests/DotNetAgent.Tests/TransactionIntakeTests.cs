@@ -51,6 +51,20 @@ namespace DotNetAgent.Tests
 			Assert.Contains(" 40 select * from t where 1 ~~select * from t\n", string.Concat(Directory.GetFiles("sql").Select(File.ReadAllText)));
 		}
 
+		// A mixed-case query or web-service code is stored lower-cased and found again by its own
+		// spelling: every repeat joins the first record's group and the sql log.
+		[Fact]
+		public void Mixed_case_sql_and_web_service_records_share_one_group()
+		{
+			Feed(Rec.Sql(30, "SELECT * FROM Orders WHERE Id = ?", "ShopDb"), Rec.Sql(40, "SELECT * FROM Orders WHERE Id = ?", "ShopDb"),
+				Rec.Sql(50, "SELECT * FROM Orders WHERE Id = ?", "ShopDb"), Rec.Named(3, 140, "http://localhost/Weather/Forecast.asmx"),
+				Rec.Named(3, 150, "http://localhost/Weather/Forecast.asmx"));
+
+			Assert.Equal(new[] { 3, 2 }, new[] { _storage.SqlTransactions["SELECT * FROM Orders WHERE Id = ?"].Hits,
+				_storage.webServiceTransactions["http://localhost/Weather/Forecast.asmx"].Hits });
+			Assert.Equal(3, Directory.GetFiles("sql").SelectMany(File.ReadAllLines).Count(l => l.EndsWith("~~SELECT * FROM Orders WHERE Id = ?")));
+		}
+
 		// Page URL and body rules: the query becomes parameters (collection stops at a pair with no
 		// '='), the body's first balanced object becomes "payload", absolute URLs keep their path,
 		// and agent requests group as "applicare_agent" and send no data packet.

@@ -43,8 +43,6 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
                     exception = new TransactionException(message, 0, stackStr,exceptionDate);
                 }
 
-                // The lookup uses the raw query but the key is stored lower-cased, so a mixed-case
-                // query may never be found and its Add then throws on a duplicate key.
                 var group = this[preparedQuery];
                 if (group == null)
                 {

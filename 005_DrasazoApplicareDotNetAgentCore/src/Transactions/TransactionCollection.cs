@@ -1,17 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
 {
     /// <summary>
-    /// One group per key. Keys are compared exactly, so a key stored lower-cased is found only
-    /// by the lower-cased key.
+    /// One group per key. Keys are compared ignoring case, so a key stored lower-cased is found
+    /// by the raw key too.
     /// </summary>
     public abstract class TransactionCollection<TTransaction, TGroup>
         where TTransaction : Transaction
         where TGroup : class
     {
-        private readonly Dictionary<string, TGroup> _groups = new Dictionary<string, TGroup>();
+        private readonly Dictionary<string, TGroup> _groups = new Dictionary<string, TGroup>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Null for an unknown key.
