@@ -29,20 +29,18 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 webRequest.Timeout = 15000;
                 webRequest.Method = "GET";
                 webRequest.ContentType = "text/plain";
-                HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse();
-                StreamReader responseReader = new StreamReader(response.GetResponseStream());
-
-                XmlSerializer responseSerializer = new XmlSerializer(typeof(Alerts));
-                Alerts alerts = (Alerts)responseSerializer.Deserialize(responseReader);
-
-                foreach (AlertDefinition alert in alerts)
+                // Closed on every path, a failed parse included.
+                using (HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse())
+                using (StreamReader responseReader = new StreamReader(response.GetResponseStream()))
                 {
-                    startAlertDefinitionThread(alert);
-                }
+                    XmlSerializer responseSerializer = new XmlSerializer(typeof(Alerts));
+                    Alerts alerts = (Alerts)responseSerializer.Deserialize(responseReader);
 
-                responseReader.Close();
-                responseReader.Dispose();
-                response.Close();
+                    foreach (AlertDefinition alert in alerts)
+                    {
+                        startAlertDefinitionThread(alert);
+                    }
+                }
             }
             catch (Exception e)
             {
@@ -59,8 +57,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             Thread alertThread = new Thread(() =>
             {
                 String description = null;
-                // Lowercased once, so checkCondition only ever sees lowercase condition text.
-                def.condition = def.condition.ToLower();
+                // Lowercased once, so checkCondition only ever sees lowercase condition text. A
+                // definition without a condition is never met, and its checks fail in the loop's
+                // catch.
+                def.condition = def.condition?.ToLower();
                 try
                 {
                     if (def.name != null)
@@ -153,14 +153,15 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        log.Error(DateTime.Now.ToString() + " Error in checking alert " + alertDef.id, e);
                     }
                     // monitorCheckInterval is in minutes. A value of 0 spins with no delay, and a
                     // value over about 35791 overflows the int milliseconds.
                     Thread.Sleep(def.monitorCheckInterval * 60000);
                 }
-            });
+            }) { IsBackground = true };
             alertThread.Start();
         }
 

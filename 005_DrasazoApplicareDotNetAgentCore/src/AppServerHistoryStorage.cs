@@ -32,8 +32,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         {
             lock (_lock)
             {
-                // Callers get the same list that add and clear modify.
-                return managementInfos;
+                // A copy, so callers can enumerate it while add and clear go on.
+                return new List<ManagementInfoData>(managementInfos);
             }
         }
 

@@ -106,11 +106,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core
      
         /// <summary>
         /// Builds the lower-cased exact-URL list used as a cheap prefilter before pattern matching;
-        /// paused definitions are left out.
+        /// paused definitions are left out. The list is filled before it replaces the old one, so
+        /// readers never see it half built.
         /// </summary>
         private static void UpdateBtxDefinitionUrls()
         {
-            btxDefinitionUrls = new List<string>();
+            var urls = new List<string>();
             foreach (var def in result)
             {
                 if (def.isPaused)
@@ -120,10 +121,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 {
                     foreach (var uriPattern in def.uris)
                     {
-                        btxDefinitionUrls.Add(uriPattern.uri.ToLower());
+                        urls.Add(uriPattern.uri.ToLower());
                     }
                 }
             }
+            btxDefinitionUrls = urls;
         }
 
         /// <summary>
@@ -148,30 +150,31 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         Boolean isMatched = false;
                         foreach (UriPattern uri in btDef.uris)
                         {
+                            Boolean isUriMatched = false;
                             if (isCaseInsensitive)
                             {
                                 if (url.ToLower().Contains(uri.uri.ToLower()))
                                      {
-                                        isMatched = true;
+                                        isUriMatched = true;
                                     }
                             }
                             else
                             {
                                 if (url.Contains(uri.uri))
                                 {
-                                    isMatched = true;
+                                    isUriMatched = true;
                                 }
                             }
-                            // Each pattern's request parameters are ANDed onto the match flag, so
-                            // a mismatch here also clears a match set by an earlier pattern of the
-                            // same definition.
+                            // Each pattern's request parameters are ANDed onto that pattern's own
+                            // match; any one matching pattern matches the definition.
                             foreach (KeyValuePair<string, string> para in uri.reqParams)
                             {
 
                                 // Throws if a required parameter value is null, which the caller's
                                 // catch swallows.
-                                isMatched = isMatched && ((transaction.Parameters.ContainsKey(para.Key)) && para.Value.Equals(transaction.Parameters[para.Key]));
+                                isUriMatched = isUriMatched && ((transaction.Parameters.ContainsKey(para.Key)) && para.Value.Equals(transaction.Parameters[para.Key]));
                             }
+                            isMatched = isMatched || isUriMatched;
                         }
                         if (isMatched)
                         {
@@ -199,21 +202,25 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             try
             {
                 Drasazo.Applicare.DotNetAgent.Core.Transactions.Stat stat = null;
-                // The map has no lock, so concurrent callers on a new method name can race on Add.
-                if (btxmap.ContainsKey(transaction.MethodName))
+                long avg;
+                // Request threads share the map, so lookup, add and update run under the lock.
+                lock (_lock)
                 {
-                    stat = btxmap[transaction.MethodName];
+                    if (btxmap.ContainsKey(transaction.MethodName))
+                    {
+                        stat = btxmap[transaction.MethodName];
+                    }
+                    if (stat == null)
+                    {
+                        btxmap.Add(transaction.MethodName, new Drasazo.Applicare.DotNetAgent.Core.Transactions.Stat());
+                        stat = btxmap[transaction.MethodName];
+                    }
+                    stat.count += 1;
+                    stat.time += transaction.Duration;
+                    // Integer average including this call, e.g. totals of 900 ms over 3 calls give 300
+                    // ms.
+                    avg = stat.time / stat.count;
                 }
-                if (stat == null)
-                {
-                    btxmap.Add(transaction.MethodName, new Drasazo.Applicare.DotNetAgent.Core.Transactions.Stat());
-                    stat = btxmap[transaction.MethodName];
-                }
-                stat.count += 1;
-                stat.time += transaction.Duration;
-                // Integer average including this call, e.g. totals of 900 ms over 3 calls give 300
-                // ms.
-                long avg = stat.time / stat.count;
 
                 bool isContextAdded = false;
                 bool boolTransactionAdded = false;
@@ -271,9 +278,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     }
                 }else{
                     // Warns once per batch; the flag is re-armed when the lists are drained.
-                    if(msgFlag){
-                        log.Warn(DateTime.Now.ToString()+" Transactions trace exceeds limit. New transactions will be ignored");
-                        msgFlag = false;
+                    lock (_lock)
+                    {
+                        if(msgFlag){
+                            log.Warn(DateTime.Now.ToString()+" Transactions trace exceeds limit. New transactions will be ignored");
+                            msgFlag = false;
+                        }
                     }
                     return;
                 }
@@ -283,12 +293,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 IEnumerable<TraceContextProto> tcProtos = null;
                 if (stream != null)
                 {
-                    if (isContextAdded || isSlowTxn)
+                    // Slow calls outside the definitions keep to the same trace budget.
+                    if (isContextAdded || (isSlowTxn && contentSize < threshold))
                     { // add trace contexts
                         tcProtos = new List<TraceContextProto>();
                         // Counts the whole stream length, not just the part after the current
                         // position.
-                        contentSize += stream.Length;
+                        lock (_lock)
+                            contentSize += stream.Length;
                         Trace trace = new Trace();
                         _traceBuilder.MergeTrace(trace, stream, stream.Position);
                         tcProtos = ConvertTrace(trace);

@@ -46,7 +46,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             if (_stream.Position >= _stream.Length)
                 return false;
 
-            _stream.Read(_attributesBuffer, 0, _attributesBuffer.Length);
+            // A truncated record ends the events instead of decoding stale buffer bytes.
+            if (_stream.Read(_attributesBuffer, 0, _attributesBuffer.Length) < _attributesBuffer.Length)
+                return false;
 
             // Fields are read at fixed offsets 0, 2, 6, 10 and 14, so unaligned reads are assumed
             // to work.
@@ -69,7 +71,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             }
 
             var functionNameBuffer = GetFunctionNameBuffer(functionNameSize);
-            _stream.Read(functionNameBuffer, 0, functionNameSize);
+            if (_stream.Read(functionNameBuffer, 0, functionNameSize) < functionNameSize)
+                return false;
 
             FunctionName = Encoding.Unicode.GetString(functionNameBuffer, 0, functionNameSize);
             return true;

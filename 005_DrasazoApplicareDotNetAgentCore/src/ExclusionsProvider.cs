@@ -163,9 +163,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 		/// <summary>
 		/// Each list present in the XML replaces its file outright; a list absent from the XML
-		/// leaves its file untouched.
+		/// leaves its file untouched. A given threshold wins over the XML's threshHoldLimit.
 		/// </summary>
-		public static bool UpdateTraceInclusionsExclusionsList(String xml)
+		public static bool UpdateTraceInclusionsExclusionsList(String xml, int? threshold = null)
 		{
 			try
 			{
@@ -196,9 +196,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 						{
 
 							ConfigurationDetails configObj = new ConfigurationDetails();
-							// Throws into the inner catch when the XML carries no threshHoldLimit
-							// element.
-							configObj.threshold = data.threshHoldLimit.value;
+							// Throws into the inner catch when neither a threshold nor the XML's
+							// threshHoldLimit element is given.
+							configObj.threshold = threshold ?? data.threshHoldLimit.value;
 							string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationFileName);
 							XmlSerializerNamespaces ns = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
 							XmlSerializer configSerializer = new XmlSerializer(typeof(ConfigurationDetails));

@@ -31,6 +31,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         }
 
         /// <summary>
+        /// Hashes the name alone, as Equals compares it, so equal entries share one hash.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : StringComparer.InvariantCulture.GetHashCode(Name);
+        }
+
+        /// <summary>
         /// Two entries with the same name and different ids compare equal.
         /// </summary>
         public bool Equals(FunctionInfo other)

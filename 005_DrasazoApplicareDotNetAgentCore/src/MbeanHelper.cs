@@ -15,6 +15,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
     public class MbeanHelper
     {
         private static Dictionary<string, List<Mbean>> mbeansAndAttributes = new Dictionary<string, List<Mbean>>();
+        private static readonly Dictionary<string, PerformanceCounter> realTimeCounters = new Dictionary<string, PerformanceCounter>();
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(MbeanHelper));
 
         /// <summary>
@@ -61,7 +62,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             foreach (PerformanceCounter xx in pcc.GetCounters())
                             {
                                 mbeanNames.Add(xx.CounterName);
-
+                                xx.Dispose();
                             }
 
                         }
@@ -79,7 +80,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                 foreach (PerformanceCounter xx in pf)
                                 {
                                     mbeanNames.Add(xx.CounterName);
-
+                                    xx.Dispose();
                                 }
                             }
                             catch (Exception e)
@@ -138,19 +139,20 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             {
                                 // Opened read-only. A first NextValue on a rate counter usually
                                 // returns 0, since a rate needs two samples.
-                                PerformanceCounter pf = new PerformanceCounter(category, mbeanName, s, true);
-
-                                xmlIntro = xmlIntro +
-                                           "<node name=\"" + SecurityElement.Escape(s) + "\""
-                                    + " type=\"long\""
-                                    + " canMonitor=\"true\"" +
-                                           "  value=\"" + pf.NextValue() + "\"/>";
+                                using (PerformanceCounter pf = new PerformanceCounter(category, mbeanName, s, true))
+                                {
+                                    xmlIntro = xmlIntro +
+                                               "<node name=\"" + SecurityElement.Escape(s) + "\""
+                                        + " type=\"long\""
+                                        + " canMonitor=\"true\"" +
+                                               "  value=\"" + pf.NextValue() + "\"/>";
+                                }
 
                             }
                         }
                         else
                         {
-                            PerformanceCounter pf = new PerformanceCounter(category, mbeanName, true);
+                            using (PerformanceCounter pf = new PerformanceCounter(category, mbeanName, true))
                             xmlIntro += "<node name=\"" + "---" + "\""
                                     + " type=\"long\""
                                     + " canMonitor=\"true\"" 
@@ -176,21 +178,29 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
         /// <summary>
         /// Result is the id, a line break, then id~epoch milliseconds~value. The property ---
-        /// selects a counter without an instance. Any failure yields an empty string.
+        /// selects a counter without an instance. Any failure yields an empty string. Each counter
+        /// is kept for the next poll, since a rate counter needs two samples.
         /// </summary>
         public static string getMbeanValForRealTime(string id, string category, string mbeanName, string property)
         {
             PerformanceCounter pc = null;
             try
             {
-
-                if ("---".Equals(property.Trim()))
+                var key = category.Trim() + "\n" + mbeanName.Trim() + "\n" + property.Trim();
+                lock (realTimeCounters)
                 {
-                    pc = new PerformanceCounter(category.Trim(), mbeanName.Trim(), true);
-                }
-                else
-                {
-                    pc = new PerformanceCounter(category.Trim(), mbeanName.Trim(), property.Trim(), true);
+                    if (!realTimeCounters.TryGetValue(key, out pc))
+                    {
+                        if ("---".Equals(property.Trim()))
+                        {
+                            pc = new PerformanceCounter(category.Trim(), mbeanName.Trim(), true);
+                        }
+                        else
+                        {
+                            pc = new PerformanceCounter(category.Trim(), mbeanName.Trim(), property.Trim(), true);
+                        }
+                        realTimeCounters[key] = pc;
+                    }
                 }
 
                 return id.Trim() + "\r\n" + id.Trim() + "~" + DateTime.Now.To1970TimeSpan().TotalMilliseconds + "~" + pc.NextValue();
@@ -274,7 +284,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                 foreach (PerformanceCounter xx in pf)
                                 {
                                     mbeanNames.Add(xx.CounterName);
-
+                                    xx.Dispose();
                                 }
                             }
                             catch (Exception e)
@@ -291,7 +301,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                     foreach (PerformanceCounter xx in pf)
                                     {
                                         mbeanNames.Add(xx.CounterName);
-
+                                        xx.Dispose();
                                     }
                                 }
                                 catch (Exception e)
@@ -315,9 +325,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                 {
                                     try
                                     {
-                                        PerformanceCounter pf = new PerformanceCounter(pcc.CategoryName, name, true);
-
-
+                                        using (PerformanceCounter pf = new PerformanceCounter(pcc.CategoryName, name, true))
                                         innerLoop = innerLoop
                                                                 + "<property name=\"" + SecurityElement.Escape("-") + "\""
                                                                 + " type=\"long\""
@@ -336,7 +344,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                     {
                                         try
                                         {
-                                            PerformanceCounter pf = new PerformanceCounter(pcc.CategoryName, name, instanceName, true);
+                                            using (PerformanceCounter pf = new PerformanceCounter(pcc.CategoryName, name, instanceName, true))
                                             innerLoop = innerLoop
                                                                     + "<property name=\"" + SecurityElement.Escape(instanceName) + "\""
                                                                     + " type=\"long\""

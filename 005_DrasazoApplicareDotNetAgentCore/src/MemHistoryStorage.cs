@@ -28,14 +28,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         }
 
         /// <summary>
-        /// Returns the live list, not a copy. The lock covers only the return, so callers that
-        /// enumerate it can race add and clear, and a later clear empties what they hold.
+        /// Returns a copy taken under the lock, so callers can enumerate it while add and clear go
+        /// on.
         /// </summary>
         public List<ManagementInfoData> getAll()
         {
             lock (_lock)
             {
-                return managementInfos;
+                return new List<ManagementInfoData>(managementInfos);
             }
         }
 

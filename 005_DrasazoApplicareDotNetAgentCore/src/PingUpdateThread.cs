@@ -42,8 +42,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         public static long clientId = 0;
         private static ThreadStart ap;
         /// <summary>
-        /// Starts one foreground thread that never ends, so it keeps the process alive. Calling
-        /// this twice starts two independent ping loops that share the same static markers.
+        /// Starts one background thread that never ends; the host keeps the process alive, so it
+        /// can exit once stopped. Calling this twice starts two independent ping loops that share
+        /// the same static markers.
         /// </summary>
         public void initialize()
         {
@@ -72,12 +73,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         dataStream.Close();
 
                         //Execute
-                        HttpWebResponse httpResponse = (HttpWebResponse)webRequest.GetResponse();
-                        StreamReader sr = new StreamReader(httpResponse.GetResponseStream());
-                        string res = sr.ReadToEnd();
-                        sr.Close();
-                        sr.Dispose();
-                        httpResponse.Close();
+                        string res;
+                        using (HttpWebResponse httpResponse = (HttpWebResponse)webRequest.GetResponse())
+                        using (StreamReader sr = new StreamReader(httpResponse.GetResponseStream()))
+                        {
+                            res = sr.ReadToEnd();
+                        }
                         bool netConUpdated = false;
 
                         //Set config
@@ -174,12 +175,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                         webRequest1.Headers.Add("token", "<AGENT_TOKEN>");
                                         webRequest1.Method = "POST";
                                         webRequest1.ContentLength = 0;
-                                        HttpWebResponse httpResponse1 = (HttpWebResponse)webRequest1.GetResponse();
-                                        StreamReader sr1 = new StreamReader(httpResponse1.GetResponseStream());
-                                        string jsonString = sr1.ReadToEnd();
-                                        sr1.Close();
-                                        sr1.Dispose();
-                                        httpResponse1.Close();                                        
+                                        string jsonString;
+                                        using (HttpWebResponse httpResponse1 = (HttpWebResponse)webRequest1.GetResponse())
+                                        using (StreamReader sr1 = new StreamReader(httpResponse1.GetResponseStream()))
+                                        {
+                                            jsonString = sr1.ReadToEnd();
+                                        }
                                         // An empty response leaves serverInfo and clientId at
                                         // their previous values. On success clientId is also
                                         // written as a machine-level environment variable, which
@@ -212,7 +213,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         Thread.Sleep(15000);
                     }
                 }
-            }).Start();
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -453,11 +454,15 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 
                 // Only HTTP and SQL states reach running controllers. The EUM states are delivered
-                // only through the environment variables.
-                foreach (ProfileeController controller in ProfilerServer._controllers.Values)
+                // only through the environment variables. The table is locked as the server locks
+                // it while processes come and go.
+                lock (ProfilerServer._controllers)
                 {
-                    controller.HttpProfilingState = newHttpProfilingState;
-                    controller.SqlProfilingState = newSqlProfilingState;
+                    foreach (ProfileeController controller in ProfilerServer._controllers.Values)
+                    {
+                        controller.HttpProfilingState = newHttpProfilingState;
+                        controller.SqlProfilingState = newSqlProfilingState;
+                    }
                 }
 
 
@@ -514,14 +519,17 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                 break;
                         }
                     }
-                    //close the reader
-                    txnReader.Close();
                 }
                 catch (Exception e)
                 {
                     // A missing attribute makes Boolean.Parse throw. The defaults collected so far
-                    // are still applied below, and the reader is left open.
+                    // are still applied below.
                     log.Error(e);
+                }
+                finally
+                {
+                    //close the reader
+                    txnReader.Close();
                 }
                 // If neither element exists, every tracing flag is reset to false and slowTime to
                 // 0.
@@ -544,8 +552,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
         /// <summary>
         /// Minimal parser for a flat JSON object of scalar values. Splitting on `,"` and `":`
-        /// breaks when a value contains either sequence, and a pair without `":` causes an index
-        /// error that aborts the whole ping pass.
+        /// breaks when a value contains either sequence; a piece without `":` is skipped.
         /// </summary>
         private ConfigModifiedInfo parseJson(String jsonString)
         {
@@ -573,6 +580,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     foreach (var nameVal in nameVals)
                     {
                         var newNamesVals = nameVal.Split(new String[] { "\":" }, StringSplitOptions.None);
+                        // A piece with no value, as in an empty object, is skipped.
+                        if (newNamesVals.Length < 2)
+                            continue;
                         String name = newNamesVals[0].Trim();
                         String val = newNamesVals[1].Trim();
                         if (val.StartsWith("\""))
@@ -660,6 +670,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     foreach (var nameVal in nameVals)
                     {
                         var newNamesVals = nameVal.Split(new String[] { "\":" }, StringSplitOptions.None);
+                        // A piece with no value, as in an empty object, is skipped.
+                        if (newNamesVals.Length < 2)
+                            continue;
                         String name = newNamesVals[0].Trim();
                         String val = newNamesVals[1].Trim();
                         if (val.StartsWith("\""))

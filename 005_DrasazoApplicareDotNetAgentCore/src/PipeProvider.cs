@@ -5,8 +5,8 @@ using System.Security.Principal;
 namespace Drasazo.Applicare.DotNetAgent.Core
 {
     /// <summary>
-    /// All server pipes allow one instance, so a second server on the same name fails while the
-    /// first is open.
+    /// The main and function pipes allow one instance, so a second server on the same name fails
+    /// while the first is open; thread streams share one name and may be many.
     /// </summary>
     public static class PipeProvider
     {
@@ -33,10 +33,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         public static NamedPipeServerStream GetHostServerThreadStream(int processId, int streamIndex)
         {
             // The stream index is not part of the name, so every thread stream for a process
-            // shares one pipe name.
+            // shares one pipe name, each as its own instance.
             string pipeName = string.Format("drasazo\\{0}\\callstack", processId);
             PipeSecurity security = CreatePipeSecurity();
-            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, security);
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, security);
         }
 
         /// <summary>

@@ -77,13 +77,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 			new PingUpdateThread().initialize();
 
-			Thread intontinitThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread));
+			// The endless loops run on background threads, so a stopped host can exit.
+			Thread intontinitThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread)) { IsBackground = true };
 			intontinitThread.Start();
 
-			Thread monitorThread = new Thread(new ThreadStart(updateMonitorData));
+			Thread monitorThread = new Thread(new ThreadStart(updateMonitorData)) { IsBackground = true };
 			monitorThread.Start();
 
-			Thread syscallThread = new Thread(new ThreadStart(updateSysCallStats));
+			Thread syscallThread = new Thread(new ThreadStart(updateSysCallStats)) { IsBackground = true };
 			syscallThread.Start();
 
 			
@@ -274,7 +275,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		}
 
 		public bool UpdateTraceInclusionExclusionList(String xml, int threshold) {
-			return ExclusionsProvider.UpdateTraceInclusionsExclusionsList(xml);
+			return ExclusionsProvider.UpdateTraceInclusionsExclusionsList(xml, threshold);
 		}
 
 		public String GetUemUrlInclusionExclusionList() {
@@ -372,15 +373,16 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 					}
 
-					 
+				}
+				catch (Exception e) {
+					log.Error(e);
+				}
+				finally {
+					// Closed also after a failed parse, so aop.xml is not left locked.
 					sr.Close();
 					sr.Dispose();
 					reader.Close();
 					resp.Close();
-
-				}
-				catch (Exception e) {
-					log.Error(e);
 				}
 
 
@@ -409,6 +411,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 				StreamReader sr = new StreamReader(resp.GetResponseStream());
 
 				String response = sr.ReadToEnd();
+				// Closed before the saved copy is read, which may fail.
+				sr.Close();
+				sr.Dispose();
+				resp.Close();
 
 				if (!String.IsNullOrEmpty(response) && response.Trim().ToLower().StartsWith("http")) {
 					dataCollectorUrl = response.Trim();
@@ -435,10 +441,6 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 					}
 				}
 
-				sr.Close();
-				sr.Dispose();
-				resp.Close();
-
 			} catch (Exception e) {
 				log.Error("Failed to update profiling aspects in aop.xml", e);
 			}
@@ -448,10 +450,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 			updateDataCollectorUrl();
 			//Start thread which takes BTM transactions and sends them to Applicare  Server
-			Thread transferThread = new Thread(new ThreadStart(checkBtxTransactions));
+			Thread transferThread = new Thread(new ThreadStart(checkBtxTransactions)) { IsBackground = true };
 			transferThread.Start();
 
-			Thread jvmtiThread = new Thread(new ThreadStart(jvmtiUpdateThread));
+			Thread jvmtiThread = new Thread(new ThreadStart(jvmtiUpdateThread)) { IsBackground = true };
 			jvmtiThread.Start();
 		}
 
@@ -484,16 +486,15 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 						wr.Timeout = 15000;
 						wr.Method = "POST";
 						wr.ContentType = "text/plain";
-						Stream s = wr.GetRequestStream();
-						Serializer.Serialize(s, tList);
-						s.Close();
-						HttpWebResponse resp = (HttpWebResponse) wr.GetResponse();
-						StreamReader sr = new StreamReader(resp.GetResponseStream());
-
-						String response = sr.ReadToEnd();
-						sr.Close();
-						sr.Dispose();
-						resp.Close();
+						String response;
+						// Closed on every path, so a failed transfer does not hold a connection.
+						using (Stream s = wr.GetRequestStream()) {
+							Serializer.Serialize(s, tList);
+						}
+						using (HttpWebResponse resp = (HttpWebResponse) wr.GetResponse())
+						using (StreamReader sr = new StreamReader(resp.GetResponseStream())) {
+							response = sr.ReadToEnd();
+						}
 
 						if (!"SUCCESS".Equals(response)) {
 							Thread.Sleep(1000 * 60);
@@ -666,13 +667,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 						new PingUpdateThread().initialize();
 
-						Thread intontinitThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread));
+						Thread intontinitThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread)) { IsBackground = true };
 						intontinitThread.Start();
 
-						Thread monitorThread = new Thread(new ThreadStart(updateMonitorData));
+						Thread monitorThread = new Thread(new ThreadStart(updateMonitorData)) { IsBackground = true };
 						monitorThread.Start();
 
-						Thread syscallThread = new Thread(new ThreadStart(updateSysCallStats));
+						Thread syscallThread = new Thread(new ThreadStart(updateSysCallStats)) { IsBackground = true };
 						syscallThread.Start();
 
 						break;

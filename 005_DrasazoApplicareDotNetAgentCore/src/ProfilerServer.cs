@@ -27,7 +27,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
         public ProfilerServer(string serverName, ProfilerState httpProfilingState, ProfilerState sqlProfilingState, TransactionProcessor transactionProcessor)
         {
-            _lock = new object();
+            // The controller table is shared by every server and read by the ping loop, so all of
+            // them lock the table itself.
+            _lock = _controllers;
             _serverName = serverName;
             _transactionProcessor = transactionProcessor;
             _httpProfilingState = httpProfilingState;
@@ -64,52 +66,61 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             }
             lock (_lock)
             {
-                int processId = _stream.ReadInt();
-
-                HashSet<string> inclusions= _exclusionsProvider.GetInclusions();                               
-                int threshold = ExclusionsProvider.getThreshold();
-
-                HashSet<string> exclusions = _exclusionsProvider.GetExclusions();
-                
-                _stream.WriteInt(threshold);
-                _stream.WriteBool(true);
-                _stream.WriteBool(true);
-                _stream.WriteShort(Configuration.TraceMaxDeep);
-                _stream.WriteString(_serverName);
-
-                // A true flag means the list holds inclusions; false means exclusions. Inclusions
-                // are sent only when the profiling environment does not profile all packages and
-                // at least one inclusion exists.
-                if (!Control.ProfilingEnvironment.profileAllPackagesByDefault && inclusions.Count > 0)
+                try
                 {
+                    int processId = _stream.ReadInt();
+
+                    HashSet<string> inclusions= _exclusionsProvider.GetInclusions();                               
+                    int threshold = ExclusionsProvider.getThreshold();
+
+                    HashSet<string> exclusions = _exclusionsProvider.GetExclusions();
+                
+                    _stream.WriteInt(threshold);
                     _stream.WriteBool(true);
-                    _stream.WriteInt(inclusions.Count);
-                    foreach (var item in inclusions)
-                    {
-                        _stream.WriteString(item);
-                    }
+                    _stream.WriteBool(true);
+                    _stream.WriteShort(Configuration.TraceMaxDeep);
+                    _stream.WriteString(_serverName);
 
+                    // A true flag means the list holds inclusions; false means exclusions. Inclusions
+                    // are sent only when the profiling environment does not profile all packages and
+                    // at least one inclusion exists.
+                    if (!Control.ProfilingEnvironment.profileAllPackagesByDefault && inclusions.Count > 0)
+                    {
+                        _stream.WriteBool(true);
+                        _stream.WriteInt(inclusions.Count);
+                        foreach (var item in inclusions)
+                        {
+                            _stream.WriteString(item);
+                        }
+
+                    }
+                    else
+                    {
+                        _stream.WriteBool(false);
+                        _stream.WriteInt(exclusions.Count);
+                        foreach (var item in exclusions)
+                        {
+                            _stream.WriteString(item);
+                        }
+                    }
+                
+
+                
+
+                    // A process id seen again belongs to a new process: the old controller goes first.
+                    ProfileeController oldController;
+                    if (_controllers.TryGetValue(processId, out oldController))
+                        oldController.Dispose();
+                    var controller = new ProfileeController(processId, HttpProfilingState, SqlProfilingState, _transactionProcessor);
+                    controller.Closed += OnControllerClosed;
+                    _controllers[processId] = controller;
                 }
-                else
+                catch (Exception e)
                 {
-                    _stream.WriteBool(false);
-                    _stream.WriteInt(exclusions.Count);
-                    foreach (var item in exclusions)
-                    {
-                        _stream.WriteString(item);
-                    }
+                    log.Error("Error while accepting a profiled process", e);
                 }
-                
-
-                
-
-                var controller = new ProfileeController(processId, HttpProfilingState, SqlProfilingState, _transactionProcessor);
-                controller.Closed += OnControllerClosed;
-                // Add throws when a process id is already registered, which leaves the pipe
-                // connected.
-                _controllers.Add(processId, controller);
                 // Disconnect is required before the same pipe instance can wait for the next
-                // client.
+                // client, also after a failed handshake.
                 _stream.Disconnect();
             }
             _stream.BeginWaitForConnection(BeginProcessRequest, null);
@@ -120,10 +131,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
         public void Dispose()
         {
-            foreach (var controller in _controllers.Values)
-                controller.Dispose();
+            lock (_lock)
+            {
+                foreach (var controller in _controllers.Values)
+                    controller.Dispose();
 
-            _controllers.Clear();
+                _controllers.Clear();
+            }
 
             _transactionProcessor.Dispose();
 

@@ -39,11 +39,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             _appServerHistoryStorage = appServerHistoryStorage;
             _arrays = new Queue<UnmanagedArray>();
             // Threads start in the constructor, so processing begins as soon as the object exists.
-            _processingThread = new Thread(BeginProcess);
+            // They are background threads, so they do not keep a stopped host alive.
+            _processingThread = new Thread(BeginProcess) { IsBackground = true };
             _processingThread.Start();
-            _readBTMConfigThread = new Thread(ReadBTMConfig);
+            _readBTMConfigThread = new Thread(ReadBTMConfig) { IsBackground = true };
             _readBTMConfigThread.Start();
-            _readOSHistThread = new Thread(readOSHist);
+            _readOSHistThread = new Thread(readOSHist) { IsBackground = true };
             _readOSHistThread.Start();
         }
 
@@ -150,17 +151,17 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 req.Timeout = 15 * 1000;
                 req.Method = "POST";
                 req.ContentType = "text/plain";
-                System.IO.Stream outputStream = req.GetRequestStream();
-                ProtoBuf.Serializer.Serialize<com.drasazo.aop.proto.OSHistoryDataList>(outputStream, list);
-                outputStream.Close();
+                using (System.IO.Stream outputStream = req.GetRequestStream())
+                {
+                    ProtoBuf.Serializer.Serialize<com.drasazo.aop.proto.OSHistoryDataList>(outputStream, list);
+                }
 
-                System.Net.HttpWebResponse respons = (System.Net.HttpWebResponse)req.GetResponse();
-                System.IO.StreamReader reader = new System.IO.StreamReader(respons.GetResponseStream());
-                // The body is read to the end and discarded before closing the response.
-                reader.ReadToEnd();
-                reader.Close();
-                reader.Dispose();
-                respons.Close();
+                using (System.Net.HttpWebResponse respons = (System.Net.HttpWebResponse)req.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(respons.GetResponseStream()))
+                {
+                    // The body is read to the end and discarded before closing the response.
+                    reader.ReadToEnd();
+                }
             }
             catch (Exception e)
             {
@@ -182,16 +183,16 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 req.Timeout = 15 * 1000;
                 req.Method = "POST";
                 req.ContentType = "text/plain";
-                System.IO.Stream outputStream = req.GetRequestStream();
-                ProtoBuf.Serializer.Serialize<com.drasazo.aop.proto.DotNetMemHistoryDataList>(outputStream, list);
-                outputStream.Close();
+                using (System.IO.Stream outputStream = req.GetRequestStream())
+                {
+                    ProtoBuf.Serializer.Serialize<com.drasazo.aop.proto.DotNetMemHistoryDataList>(outputStream, list);
+                }
 
-                System.Net.HttpWebResponse respons = (System.Net.HttpWebResponse)req.GetResponse();
-                System.IO.StreamReader reader = new System.IO.StreamReader(respons.GetResponseStream());
-                reader.ReadToEnd();
-                reader.Close();
-                reader.Dispose();
-                respons.Close();
+                using (System.Net.HttpWebResponse respons = (System.Net.HttpWebResponse)req.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(respons.GetResponseStream()))
+                {
+                    reader.ReadToEnd();
+                }
             }
             catch (Exception e)
             {

@@ -156,7 +156,7 @@ namespace CentralServer
 					info = sensors.sensorsData.Count + " sensor values (" + Names(sensors.sensorsData.Select(s => s.mbeanType + "/" + s.mbeanName + "/" + s.propertyName + "=" + s.propertyValue)) + ")";
 					break;
 				case "intErrorData":
-					MatchCollection errors = Regex.Matches(text, "\"name\"=\"([^\"]*)\".*?\"excepCount\"=\"([^\"]*)\"");
+					MatchCollection errors = Regex.Matches(text, "\"name\":\"([^\"]*)\".*?\"excepCount\":\"([^\"]*)\"");
 					info = errors.Count + " intellitrace errors (" + Names(errors.Cast<Match>().Select(m => m.Groups[1].Value + " x" + m.Groups[2].Value)) + ")";
 					break;
 				case "sysCallStats":

@@ -16,10 +16,12 @@ namespace DotNetAgent.Tests
 			"<item name='exact'><uris><uri uri='/Shop' /></uris></item>" +
 			"<item name='anycase' isURINotCaseSensitive='true'><uris><uri uri='/cart' /></uris></item>" +
 			"<item name='buy'><uris><uri uri='/order' action='buy' /></uris></item>" +
+			"<item name='two'><uris><uri uri='/two' /><uri uri='/two' mode='x' /></uris></item>" +
 			"</items>";
 
 		// BtmHelper.getBtx: paused definitions are skipped, case matters unless the definition says
-		// otherwise, and every extra attribute of a uri pattern must match a request parameter.
+		// otherwise, every extra attribute of a uri pattern must match a request parameter, and any
+		// one matching pattern of a definition is enough.
 		[Theory]
 		[InlineData("/Shop/a.aspx", "", "exact")]
 		[InlineData("/shop/a.aspx", "", null)]
@@ -27,6 +29,7 @@ namespace DotNetAgent.Tests
 		[InlineData("/order", "action=buy", "buy")]
 		[InlineData("/order", "action=sell", null)]
 		[InlineData("/order", "", null)]
+		[InlineData("/two", "", "two")]
 		public void Definition_matching(string url, string parameter, string expected)
 		{
 			BtmHelper.result = (BTDefinitions)new XmlSerializer(typeof(BTDefinitions)).Deserialize(new StringReader(Definitions));

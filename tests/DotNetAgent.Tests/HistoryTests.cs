@@ -25,6 +25,32 @@ namespace DotNetAgent.Tests
 			Assert.Equal(77, heap.DotNetMemHistoryDatas.Single().sessionId);
 		}
 
+		// The kept history is handed out as a copy, so a later clear does not empty what a reader holds.
+		[Fact]
+		public void History_lists_are_handed_out_as_copies()
+		{
+			var appServer = new AppServerHistoryStorage();
+			var mem = new MemHistoryStorage();
+			appServer.add(new ManagementInfoData());
+			mem.add(new ManagementInfoData());
+			var held = new[] { appServer.getAll(), mem.getAll() };
+			appServer.clear();
+			mem.clear();
+			Assert.All(held, list => Assert.Single(list));
+		}
+
+		// Job 15 mbeans: a real-time rate counter polled twice reports the rate between the polls.
+		[Fact]
+		public void Realtime_counter_reports_a_rate_between_polls()
+		{
+			MbeanHelper.getMbeanValForRealTime("7", "Processor", "% Processor Time", "_Total");
+			for (var end = System.DateTime.Now.AddMilliseconds(300); System.DateTime.Now < end; )
+			{
+			}
+			var value = MbeanHelper.getMbeanValForRealTime("7", "Processor", "% Processor Time", "_Total");
+			Assert.True(float.Parse(value.Split('~')[2]) > 0, value);
+		}
+
 		static T RoundTrip<T>(T value)
 		{
 			var m = new MemoryStream();

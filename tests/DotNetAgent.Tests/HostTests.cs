@@ -5,10 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Channels;
 using System.Text;
 using System.Threading;
 using com.drasazo.aop.proto;
 using Drasazo.Applicare.DotNetAgent.Core;
+using Drasazo.Applicare.DotNetAgent.Core.Communication;
 using ProtoBuf;
 using Xunit;
 
@@ -33,6 +35,7 @@ namespace DotNetAgent.Tests
 		readonly List<string> _calls = new List<string>();
 		readonly StringBuilder _output = new StringBuilder();
 		SensorsInfoList _sensors;
+		string _ping = "{\"ALERTS_DEF\":\"7\",\"ASPECTS\":\"7\"}";
 
 		public HostTests()
 		{
@@ -45,11 +48,12 @@ namespace DotNetAgent.Tests
 		string Output { get { lock (_output) return _output.ToString(); } }
 
 		// Jobs 2, 9, 15 and 16: the console host starts and, with the services stand-in running,
-		// writes the profiler variables to W3SVC's Environment value; its ping's ALERTS_DEF and ASPECTS
-		// markers make it fetch the alert definitions and the master configuration (a second time: the
-		// start fetches it too; saved as aop.xml); the dashboard client calls it over the IPC channel
-		// and its switch is saved; SIGINT (Ctrl+C) runs the stop path, which removes the variables and
-		// closes the channel.
+		// writes the profiler variables (and not its own settings) to W3SVC's Environment value; its
+		// ping's ALERTS_DEF and ASPECTS markers make it fetch the alert definitions and the master
+		// configuration (a second time: the start fetches it too; saved as aop.xml); the dashboard
+		// client calls it over the IPC channel, its switch is saved and the threshold it gives is kept;
+		// SIGINT (Ctrl+C) runs the stop path, which removes the variables and closes the channel, and
+		// the process ends.
 		[Fact]
 		public void Console_host_pings_serves_remote_calls_and_stops_on_ctrl_c()
 		{
@@ -59,16 +63,21 @@ namespace DotNetAgent.Tests
 			{
 				Assert.True(Eventually(() => Output.Contains("[Applicare .NET Agent] started")), Output);
 				Assert.Contains("<string>COR_ENABLE_PROFILING=0x1</string>", W3svcEnvironment());
+				Assert.DoesNotContain("applicare.address", W3svcEnvironment()); // the agent's own settings stay its own
 				Assert.True(Eventually(() => Count("ping") > 0 && Count("alertGetDefinitions") > 0 && Count("profConfGetMasterConf") > 1), Output);
 				Assert.Equal(Aop, File.ReadAllText(Path.Combine(Data, "aop.xml")));
 				Assert.Equal("off on", States());
 				Assert.Equal(".Net", Dashboard("TestPing"));
 				Assert.Equal("(done)", Dashboard("set_SqlProfilingState", "Disabled"));
 				Assert.Equal("off off", States());
+				Assert.Equal("True", Dashboard("UpdateTraceInclusionExclusionList", "<data/>", "300"));
+				Assert.Contains("<threshHoldLimit value=\"300\" />", Dashboard("GetTraceInclusionExclusionList"));
 				kill(agent.Id, 2); // SIGINT
 				Assert.True(Eventually(() => Output.Contains("Stopping [Applicare .NET Agent]...") && Output.Contains("[Applicare .NET Agent] is stopped")), Output);
 				Assert.True(Eventually(() => !File.Exists(Channel)), "channel still open");
 				Assert.DoesNotContain("COR_ENABLE_PROFILING", W3svcEnvironment());
+				// The agent's loops are background threads; under Mono the last one ends within its minute.
+				Assert.True(agent.WaitForExit(90000), "agent still running after Ctrl+C");
 			}
 			finally
 			{
@@ -103,10 +112,12 @@ namespace DotNetAgent.Tests
 		}
 
 		// Job 13: the sensor job samples the unpaused counter of the list it fetched each second and
-		// posts the values after a minute; the paused counter is never sampled.
+		// posts the values after a minute; the paused counter is never sampled. Job 9: a ping answered
+		// with an empty object still asks for the server info.
 		[Fact]
 		public void Sensors_post_only_the_unpaused_counter()
 		{
+			_ping = "{}";
 			var agent = Mono(_output, Copy("002_DrasazoApplicareDotNetAgentConso", "Console.exe"));
 			try
 			{
@@ -116,11 +127,26 @@ namespace DotNetAgent.Tests
 				Assert.NotEmpty(_sensors.sensorsData);
 				Assert.All(_sensors.sensorsData, d => Assert.Equal("t2-host Processor/% Processor Time/_Total",
 					d.server + " " + d.mbeanType + "/" + d.mbeanName + "/" + d.propertyName));
+				Assert.True(Count("getServerInfo") > 0, Output);
 			}
 			finally
 			{
 				End(agent);
 			}
+		}
+
+		// Job 15's channel opens again after a close, and a second close does nothing.
+		[Fact]
+		public void Channel_opens_again_after_close()
+		{
+			var channel = new ConnectionChannel();
+			channel.Open();
+			channel.Close();
+			channel.Open();
+			Assert.Contains(ChannelServices.RegisteredChannels, c => c.ChannelName == "ipc");
+			channel.Close();
+			channel.Close();
+			Assert.DoesNotContain(ChannelServices.RegisteredChannels, c => c.ChannelName == "ipc");
 		}
 
 		public override void Dispose()
@@ -138,7 +164,7 @@ namespace DotNetAgent.Tests
 				_calls.Add(q);
 			switch (q)
 			{
-				case "ping": return "{\"ALERTS_DEF\":\"7\",\"ASPECTS\":\"7\"}";
+				case "ping": return _ping;
 				case "btxnGetCollectorUrl": return _server.Url + "/applicare";
 				case "profConfGetMasterConf": return Aop;
 				case "sensorsGetList": return Sensors;

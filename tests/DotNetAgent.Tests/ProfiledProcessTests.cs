@@ -13,8 +13,8 @@ namespace DotNetAgent.Tests
 	{
 		// Jobs 4, 5 and 6 through the pipes, the test playing the profiled process: the handshake
 		// sends threshold, depth, server name and the inclusion list; the controller sends the
-		// switches, carries a record into storage, passes on a switch change, and is removed when the
-		// process closes its pipe.
+		// switches, carries a record into storage, passes on a switch change, is replaced when its
+		// process id greets again, and is removed when the process closes its pipe.
 		[Fact]
 		public void Handshake_record_switch_and_close()
 		{
@@ -26,17 +26,10 @@ namespace DotNetAgent.Tests
 			{
 				var run = Task.Run(() =>
 				{
-					using (var main = new NamedPipeServerStream("drasazo\\" + pid + "\\main", PipeDirection.InOut, 1))
+					using (var main = new NamedPipeServerStream("drasazo\\" + pid + "\\main", PipeDirection.InOut, 2))
 					{
 						var connected = Task.Run(() => main.WaitForConnection());
-						using (var agent = new NamedPipeClientStream(".", "drasazo\\server\\main", PipeDirection.InOut))
-						{
-							agent.Connect(10000);
-							var r = new BinaryReader(agent);
-							new BinaryWriter(agent).Write(pid);
-							Assert.Equal("250 True True 20 srv True 1 My.App", string.Join(" ", r.ReadInt32(), r.ReadBoolean(), r.ReadBoolean(),
-								r.ReadInt16(), Text(r), r.ReadBoolean(), r.ReadInt32(), Text(r)));
-						}
+						Assert.Equal("250 True True 20 srv True 1 My.App", Greet(pid));
 						connected.Wait();
 						var switches = new BinaryReader(main);
 						Assert.Equal("1 0", switches.ReadInt32() + " " + switches.ReadInt32());
@@ -51,6 +44,18 @@ namespace DotNetAgent.Tests
 						server.HttpProfilingState = ProfilerState.Disabled;
 						Assert.Equal("0 0", switches.ReadInt32() + " " + switches.ReadInt32());
 						Assert.True(ProfilerServer._controllers.ContainsKey(pid));
+
+						// The same process id greets again (a new process): its controller replaces the old one.
+						var first = ProfilerServer._controllers[pid];
+						using (var again = new NamedPipeServerStream("drasazo\\" + pid + "\\main", PipeDirection.InOut, 2))
+						{
+							var reconnected = Task.Run(() => again.WaitForConnection());
+							Greet(pid);
+							reconnected.Wait();
+							var newSwitches = new BinaryReader(again);
+							Assert.Equal("0 0", newSwitches.ReadInt32() + " " + newSwitches.ReadInt32());
+							Assert.True(Eventually(() => ProfilerServer._controllers[pid] != first));
+						}
 					}
 					Assert.True(Eventually(() => !ProfilerServer._controllers.ContainsKey(pid)));
 				});
@@ -62,6 +67,31 @@ namespace DotNetAgent.Tests
 				// The server pipe is never closed; under Mono it is a socket file left in the temp folder.
 				if (Environment.OSVersion.Platform == PlatformID.Unix)
 					File.Delete(Path.Combine(Path.GetTempPath(), "CoreFxPipe_drasazo\\server\\main"));
+			}
+		}
+
+		// Every thread stream of a process is its own instance of the one callstack pipe name.
+		[Fact]
+		public void Thread_streams_of_one_process_open_together()
+		{
+			var pid = new Random().Next(1000000, 2000000);
+			using (PipeProvider.GetHostServerThreadStream(pid, 0))
+			using (PipeProvider.GetHostServerThreadStream(pid, 1))
+			{
+			}
+		}
+
+		/// <summary>
+		/// Plays the profiled process's greeting on the server pipe and returns the settings it gets.
+		/// </summary>
+		static string Greet(int pid)
+		{
+			using (var agent = new NamedPipeClientStream(".", "drasazo\\server\\main", PipeDirection.InOut))
+			{
+				agent.Connect(10000);
+				var r = new BinaryReader(agent);
+				new BinaryWriter(agent).Write(pid);
+				return string.Join(" ", r.ReadInt32(), r.ReadBoolean(), r.ReadBoolean(), r.ReadInt16(), Text(r), r.ReadBoolean(), r.ReadInt32(), Text(r));
 			}
 		}
 

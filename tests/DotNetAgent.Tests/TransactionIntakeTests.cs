@@ -1,6 +1,12 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
 using Drasazo.Applicare.DotNetAgent.Core;
+using Drasazo.Applicare.DotNetAgent.Core.Extensions;
 using Drasazo.Applicare.DotNetAgent.Core.Transactions;
 using Xunit;
 
@@ -81,6 +87,35 @@ namespace DotNetAgent.Tests
 			Assert.Equal(method, t.MethodName);
 			Assert.Equal(parameters, string.Join(";", t.Parameters.Select(p => p.Key + "=" + p.Value)));
 			Assert.Equal(method == "applicare_agent" ? 0 : 1, _storage.GetDataPackets().list.Count);
+		}
+
+		// Records that arrive a byte at a time (as from a pipe) are read whole, the log folder is made
+		// again when it has gone, an intellitrace error is sent as JSON (text escaped, a missing field
+		// empty), and a failed write reaches the writer.
+		[Fact]
+		public void Pieces_missing_folder_error_json_and_failed_write()
+		{
+			Directory.Delete("http", true);
+			Directory.Delete("sql", true);
+			foreach (var r in new[] { Rec.Page(12, "/piece.aspx?a=1"), Rec.Sql(8, "select \"x\"", "db", "bad") })
+				_storage.ReadTransaction(new Trickle(r));
+			Assert.Equal("/piece.aspx a=1", _storage.PageTransactions["/piece.aspx"].Cast<PageTransaction>().Select(t => t.MethodName + " " + string.Join(";", t.Parameters.Select(p => p.Key + "=" + p.Value))).Single());
+			Assert.Equal(2, Directory.GetFiles("http").Length + Directory.GetFiles("sql").Length);
+
+			var json = _storage.getIntellitraceErrors().Single().getJson();
+			var fields = XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(json), XmlDictionaryReaderQuotas.Max));
+			Assert.Equal(new[] { "select \"x\"", "at a\nat b\n", "bad", "" }, new[] { "name", "excepStack", "excepReason", "excepSqlState" }.Select(n => fields.Element(n).Value));
+
+			var closed = new MemoryStream();
+			closed.Dispose();
+			Assert.Throws<ObjectDisposedException>(() => closed.WriteInt(1));
+		}
+
+		/// <summary>A stream that gives at most one byte a read.</summary>
+		sealed class Trickle : MemoryStream
+		{
+			public Trickle(byte[] data) : base(data) { }
+			public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 1)); }
 		}
 
 		// TransactionGroup timing: first/last/min/max/total and the interpolated percentiles.

@@ -51,10 +51,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Communication
 			return new IpcChannel(channelProperties, clientSinkProvider, serverSinkProvider);
 		}
 
+		/// <summary>
+		/// Only administrators (the local system account among them) may call the remoted objects.
+		/// </summary>
 		private string GetAuthorizedGroup()
 		{
-			var worldSid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-			var account = worldSid.Translate(typeof(NTAccount)) as NTAccount;
+			var administratorsSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+			var account = administratorsSid.Translate(typeof(NTAccount)) as NTAccount;
 			return account.Value;
 		}
 
@@ -62,19 +65,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Communication
 		{
 			if (!_isRegistered)
 			{
-				try
+				var unRegisteredChannel = ChannelServices.RegisteredChannels.FirstOrDefault(item => item.ChannelName.Equals("ipc", StringComparison.InvariantCulture));
+				if (unRegisteredChannel != null)
 				{
-					_isRegistered = true;
-					var unRegisteredChannel = ChannelServices.RegisteredChannels.FirstOrDefault(item => item.ChannelName.Equals("ipc", StringComparison.InvariantCulture));
-					if (unRegisteredChannel != null)
-					{
-						ChannelServices.UnregisterChannel(unRegisteredChannel);
-					}
-					ChannelServices.RegisterChannel(Channel, false);
+					ChannelServices.UnregisterChannel(unRegisteredChannel);
 				}
-				catch (Exception)
-				{
-				}
+				// A failure reaches the caller, and the next Open tries again.
+				ChannelServices.RegisterChannel(Channel, false);
+				_isRegistered = true;
 			}
 		}
 
@@ -82,13 +80,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Communication
 		{
 			if (_isRegistered)
 			{
-				try
-				{
-					ChannelServices.UnregisterChannel(Channel);
-				}
-				catch (Exception)
-				{
-				}
+				// A failure reaches the caller (Dispose logs it). The channel stopped listening, so
+				// the next Open builds a new one.
+				ChannelServices.UnregisterChannel(Channel);
+				_isRegistered = false;
+				_channel = null;
 			}
 		}
 

@@ -97,7 +97,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
             // HKEY_USERS holds only loaded profile hives. If the key cannot be opened, nothing is
             // written.
             var root = Registry.Users;
-            var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true);
+            using (var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true))
             if (localMachineKey != null)
             {
                 foreach (DictionaryEntry variable in variables)
@@ -110,7 +110,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
         public void RemoveEnvironmentVariables(string accountSid, StringDictionary variables)
         {
             var root = Registry.Users;
-            var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true);
+            using (var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true))
             if (localMachineKey != null)
             {
                 foreach (DictionaryEntry variable in variables)

@@ -36,7 +36,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
             // them keeps running the old environment.
             var w3wpProcess = Process.GetProcessesByName("w3wp");
             foreach (var process in w3wpProcess)
-                process.Kill();
+                using (process)
+                    process.Kill();
             
             // Stops W3SVC before WAS, the reverse of the start order.
             _w3SvcService.StopSafe();
@@ -44,9 +45,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
         }
 
         /// <summary>
-        /// Merges the requested variables into the environment read from the first "services"
-        /// process and writes the result to both services. A restart is needed before the new
-        /// values reach running workers.
+        /// Merges the requested variables into each service's own Environment value (the service
+        /// manager adds them to its own environment) and writes the result back, once a "services"
+        /// process is found. A restart is needed before the new values reach running workers.
         /// </summary>
         public override void AppendEnvironmentVariables(StringDictionary variables)
         {
@@ -59,15 +60,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
                 return;
             }
 
-            var currentEnvVariables = process.StartInfo.EnvironmentVariables;
-            var mergerVariables = EnvironmentVariablesConverter.Merge(currentEnvVariables, variables);
-            _wasService.SetEnvironmentVariables(mergerVariables);
-            _w3SvcService.SetEnvironmentVariables(mergerVariables);
+            _wasService.SetEnvironmentVariables(EnvironmentVariablesConverter.Merge(_wasService.GetEnvironmentVariables(), variables));
+            _w3SvcService.SetEnvironmentVariables(EnvironmentVariablesConverter.Merge(_w3SvcService.GetEnvironmentVariables(), variables));
         }
 
         /// <summary>
-        /// Writes the environment read from the "services" process, minus the given variables, back
-        /// to both services.
+        /// Writes each service's own Environment value, minus the given variables, back to it.
         /// </summary>
         public override void RemoveEnvironmentVariables(StringDictionary variables)
         {
@@ -79,10 +77,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
                 return;
             }
 
-            var currentEnvVariables = process.StartInfo.EnvironmentVariables;
-            var excludedVariables = EnvironmentVariablesConverter.Exclude(currentEnvVariables, variables);
-            _wasService.SetEnvironmentVariables(excludedVariables);
-            _w3SvcService.SetEnvironmentVariables(excludedVariables);
+            _wasService.SetEnvironmentVariables(EnvironmentVariablesConverter.Exclude(_wasService.GetEnvironmentVariables(), variables));
+            _w3SvcService.SetEnvironmentVariables(EnvironmentVariablesConverter.Exclude(_w3SvcService.GetEnvironmentVariables(), variables));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Reflection;
 using System.ServiceProcess;
 using Microsoft.Win32;
@@ -52,6 +53,25 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
             {
                 serviceKey.SetValue("Environment", variables, RegistryValueKind.MultiString);
             }
+        }
+
+        /// <summary>
+        /// The service's own Environment value as a dictionary; empty when it has none.
+        /// </summary>
+        public static StringDictionary GetEnvironmentVariables(this ServiceController service)
+        {
+            var variables = new StringDictionary();
+            using (var serviceKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + GetServiceName(service)))
+            {
+                var values = serviceKey == null ? null : serviceKey.GetValue("Environment") as string[];
+                foreach (var value in values ?? new string[0])
+                {
+                    var separator = value.IndexOf('=');
+                    if (separator > 0)
+                        variables[value.Substring(0, separator)] = value.Substring(separator + 1);
+                }
+            }
+            return variables;
         }
 
         /// <summary>

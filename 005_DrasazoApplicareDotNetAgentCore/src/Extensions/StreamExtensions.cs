@@ -18,9 +18,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
         {
             var stringSize = stream.ReadInt();
             var buffer = new byte[stringSize];
-            // A single Read may return fewer bytes than asked; the remainder of the buffer then
-            // stays zero.
-            stream.Read(buffer, 0, buffer.Length);
+            stream.ReadFull(buffer);
             var unicodeString = Encoding.Unicode.GetString(buffer);
             return unicodeString;
         }
@@ -69,7 +67,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
         {
             // Guid bytes are formatted as 32 hex digits with no dashes.
             var buffer = new byte[16];
-            stream.Read(buffer, 0, buffer.Length);
+            stream.ReadFull(buffer);
             var guid = new Guid(buffer);
             return guid.ToString("N");
         }
@@ -77,7 +75,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
         public static T ReadStruct<T>(this Stream stream, int size) where T : struct
         {
             var buffer = new byte[size];
-            stream.Read(buffer, 0, buffer.Length);
+            stream.ReadFull(buffer);
             var structureType = typeof (T);
             // The buffer is pinned so PtrToStructure can read it at a fixed address; a throw
             // before Free leaves the handle allocated.
@@ -85,6 +83,22 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
             var structure = (T) Marshal.PtrToStructure(buffeHandle.AddrOfPinnedObject(), structureType);
             buffeHandle.Free();
             return structure;
+        }
+
+        /// <summary>
+        /// A single Read may return fewer bytes than asked (a pipe delivers data in pieces), so
+        /// this reads until the buffer is full; a stream that ends first throws.
+        /// </summary>
+        private static void ReadFull(this Stream stream, byte[] buffer)
+        {
+            var offset = 0;
+            while (offset < buffer.Length)
+            {
+                var read = stream.Read(buffer, offset, buffer.Length - offset);
+                if (read == 0)
+                    throw new EndOfStreamException();
+                offset += read;
+            }
         }
 
         /// <summary>
@@ -132,15 +146,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
             Marshal.Copy(pnt, buffer, 0, size);
             Marshal.FreeHGlobal(pnt);
 
-            try
-            {
-                stream.Write(buffer, 0, buffer.Length);
-            }
-            catch (Exception e)
-            {
-                // Write failures are only printed to the console and never reach the caller.
-                Console.WriteLine("{0} Exception caught.", e);
-            }
+            // A write failure reaches the caller, which must not go on as if the peer had it.
+            stream.Write(buffer, 0, buffer.Length);
         }
     }
 }

@@ -229,8 +229,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
                     if (transaction.Type == TransactionType.Page || transaction.Type == TransactionType.Resource)
                     {
                         // The query string after the first '?' becomes parameters. A piece without
-                        // '=' throws out of the loop, keeping the pairs already added and dropping
-                        // the rest.
+                        // '=' is skipped.
                         var pieces = transaction.MethodName.Split('?');
                         if (pieces.Length > 1)
                         {
@@ -240,6 +239,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
                                 foreach (var parameterPiece in parameterPieces)
                                 {
                                     var keyValue = parameterPiece.Split('=');
+                                    if (keyValue.Length < 2)
+                                        continue;
                                     packet.@params.Add(new com.drasazo.aop.proto.Parameter { type = keyValue[0], value = keyValue[1] });
                                 }
 

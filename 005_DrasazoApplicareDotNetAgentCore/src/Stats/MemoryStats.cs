@@ -15,7 +15,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
 	/// </summary>
 	public class MemoryStats
 	{
-        private static MemoryStats _instance;	
+        private static MemoryStats _instance;
+        private static readonly object _instanceLock = new object();
         private ManagementInfoData memoryManagementInfoData;
         private ManagementInfoData threadsData;
         private readonly object _lock;
@@ -33,11 +34,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
 
 		public static MemoryStats getInstance()
 		{
-			if (_instance == null)
+			lock (_instanceLock)
 			{
-				_instance = new MemoryStats();
+				if (_instance == null)
+				{
+					_instance = new MemoryStats();
+				}
+				return _instance;
 			}
-			return _instance;
 		}
 
         /// <summary>
@@ -54,21 +58,20 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
                 memoryManagementInfoData.managementInfo.memory.heapUsage.committed = (int)ManagementInfoHelper.getInstance().getHeapCommitted();
 
                 memoryManagementInfoData.managementInfo.memory.memoryPools[0].memUsage.used = (int)ManagementInfoHelper.getInstance().getGen0HeapSize();
-                // Pool 0 copies heapUsage.committed, but pools 1 to 3 copy heapUsage.used from the
-                // lines above. Reordering the heapUsage assignments changes what these pools get.
+                // Every pool copies heapUsage.committed from the lines above.
                 memoryManagementInfoData.managementInfo.memory.memoryPools[0].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.committed;
 
                 memoryManagementInfoData.managementInfo.memory.memoryPools[1].memUsage.used = (int)ManagementInfoHelper.getInstance().getGen1HeapSize();
-                memoryManagementInfoData.managementInfo.memory.memoryPools[1].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.used;
+                memoryManagementInfoData.managementInfo.memory.memoryPools[1].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.committed;
 
                 memoryManagementInfoData.managementInfo.memory.memoryPools[2].memUsage.used = (int)ManagementInfoHelper.getInstance().getGen2HeapSize();
-                memoryManagementInfoData.managementInfo.memory.memoryPools[2].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.used;
+                memoryManagementInfoData.managementInfo.memory.memoryPools[2].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.committed;
 
                 memoryManagementInfoData.managementInfo.memory.memoryPools[3].memUsage.used = (int)ManagementInfoHelper.getInstance().getLOHeapSize();
-                memoryManagementInfoData.managementInfo.memory.memoryPools[3].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.used;
+                memoryManagementInfoData.managementInfo.memory.memoryPools[3].memUsage.committed = memoryManagementInfoData.managementInfo.memory.heapUsage.committed;
 
                 // Re-reads committed after the pool sizes, so heapUsage.committed holds a newer
-                // sample than the one copied into pool 0.
+                // sample than the one copied into the pools.
                 memoryManagementInfoData.managementInfo.memory.heapUsage.committed = (int)ManagementInfoHelper.getInstance().getHeapCommitted();
                 return memoryManagementInfoData;
             }
@@ -123,9 +126,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
         {
             try
             {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(path);
-                if (rk == null) return "";
-                return (string)rk.GetValue(key);
+                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(path))
+                {
+                    if (rk == null) return "";
+                    return (string)rk.GetValue(key);
+                }
             }
             catch { return ""; }
         }

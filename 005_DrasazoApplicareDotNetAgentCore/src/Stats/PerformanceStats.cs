@@ -12,6 +12,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
 	public class PerformanceStats
 	{
         private static PerformanceStats _instance;
+        private static readonly object _instanceLock = new object();
 		private PerformanceCounter switchesCounter;
 		private PerformanceCounter processQueue;
 		private PerformanceCounter pagingFileUsage;
@@ -158,16 +159,19 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
 		}
 
 		/// <summary>
-		/// Lazy creation with no lock, so two threads calling this for the first time can each
-		/// build an instance.
+		/// Lazy creation under a lock, so two threads calling this for the first time share one
+		/// instance.
 		/// </summary>
 		public static PerformanceStats getInstance()
 		{
-			if (_instance == null)
+			lock (_instanceLock)
 			{
-				_instance = new PerformanceStats();
+				if (_instance == null)
+				{
+					_instance = new PerformanceStats();
+				}
+				return _instance;
 			}
-			return _instance;
 		}
 
 		/// <summary>

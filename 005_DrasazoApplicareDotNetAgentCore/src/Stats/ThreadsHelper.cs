@@ -34,6 +34,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
             int busyThreadsCount = 0;
             Process[] pName = Process.GetProcessesByName("w3wp");
             foreach (Process p in pName)
+            using (p)
             {
                 ProcessThreadCollection allThreads = p.Threads;
                 foreach (ProcessThread thread in allThreads)
@@ -55,6 +56,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
             threadsInfo.totalUserMs = 0;
             Process[] pName = Process.GetProcessesByName("w3wp");
             foreach (Process p in pName)
+            using (p)
             {
                 ProcessThreadCollection allThreads = p.Threads;
                 foreach (ProcessThread thread in allThreads)
@@ -82,10 +84,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
                             break;
                     }
 
-                    // Milliseconds is only the millisecond part of the TimeSpan (0–999): 2.5 s of
-                    // CPU gives 500.
-                    ti.userTimeMs = thread.UserProcessorTime.Milliseconds;
-                    ti.cpuTimeMs = thread.TotalProcessorTime.Milliseconds;
+                    // Whole milliseconds of the full time: 2.5 s of CPU gives 2500.
+                    ti.userTimeMs = (long)thread.UserProcessorTime.TotalMilliseconds;
+                    ti.cpuTimeMs = (long)thread.TotalProcessorTime.TotalMilliseconds;
 
                     threadsInfo.totalUserMs += ti.userTimeMs;
                     threadsInfo.totalCpuMs += ti.cpuTimeMs;

@@ -25,7 +25,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Threading
 
 		public void Start()
 		{
-			Thread sensorsThread = new Thread(new ThreadStart(run));
+			Thread sensorsThread = new Thread(new ThreadStart(run)) { IsBackground = true };
 			sensorsThread.Start();
 		}
 

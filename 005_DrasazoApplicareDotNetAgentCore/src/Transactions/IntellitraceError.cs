@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 
 namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
 {
@@ -21,9 +22,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
 
         public string getJson()
         {
-            // Uses '=' instead of ':' between keys and values, escapes quotes only in excepStack
-            // and excepReason, and throws when either of those is null.
-            return "{\"serverName\"=\"" + serverName + "\",\"name\"=\"" + name + "\",\"errorType\"=\"" + errorType + "\",\"code\"=\"" + code + "\",\"ip\"=\"" + ip + "\",\"excepAt\"=\"" + excepAt + "\",\"excepStack\"=\"" + excepStack.Replace("\"", "\\\"") + "\",\"excepCount\"=\"" + excepCount + "\",\"excepReason\"=\"" + excepReason.Replace("\"", "\\\"") + "\",\"excepSqlState\"=\"" + excepSqlState + "\"}";
+            // Every value is a JSON string; text fields are escaped (quotes, backslashes, line
+            // breaks), and a missing one is written empty.
+            return "{\"serverName\":\"" + Escape(serverName) + "\",\"name\":\"" + Escape(name) + "\",\"errorType\":\"" + Escape(errorType) + "\",\"code\":\"" + code + "\",\"ip\":\"" + Escape(ip) + "\",\"excepAt\":\"" + excepAt + "\",\"excepStack\":\"" + Escape(excepStack) + "\",\"excepCount\":\"" + excepCount + "\",\"excepReason\":\"" + Escape(excepReason) + "\",\"excepSqlState\":\"" + Escape(excepSqlState) + "\"}";
+        }
+
+        private static string Escape(string value)
+        {
+            return HttpUtility.JavaScriptStringEncode(value);
         }
     }
 }

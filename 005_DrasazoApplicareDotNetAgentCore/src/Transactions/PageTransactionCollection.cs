@@ -156,8 +156,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
                 exception);
 
             // Appends one line per request to http/HttpNN.txt under the current directory, where
-            // NN is the minute 0–59, so each file is appended to again every hour.
+            // NN is the minute 0–59, so each file is appended to again every hour. The folder is
+            // made again if it has gone, so the write cannot lose the transaction.
             var fileName = "http/Http";
+            Directory.CreateDirectory("http");
             var timeNowF = DateTime.Now;
             var minutes = timeNowF.Minute;
             File.AppendAllText(fileName + minutes + ".txt",

@@ -7,7 +7,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
 	public class SqlConnectionTransaction : Transaction
 	{
 		public SqlConnectionTransaction(string token, string methodName, DateTime startTime, uint time)
-			: base(token, methodName, null, TransactionType.WebService, null, startTime, time, null, new Dictionary<String, String>())
+			: base(token, methodName, null, TransactionType.SqlConnection, null, startTime, time, null, new Dictionary<String, String>())
 		{
 		}
 	}

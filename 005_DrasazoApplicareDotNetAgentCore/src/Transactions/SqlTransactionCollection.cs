@@ -54,14 +54,15 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
                 group.Add(tx);
 
                 // One file per minute-of-hour, so the same file is appended to again every hour;
-                // the sql folder must exist or the read fails.
+                // the sql folder is made again if it has gone.
                 string fileName = "sql/SQL"+DateTime.Now.Minute+".txt";
+                Directory.CreateDirectory("sql");
                 System.IO.File.AppendAllText(fileName,date.ToString("MM/dd/yyyy:HH:mm:ss")+" "+jdbcTime + " "+ sql + " ~~"+preparedQuery+"\n");
                 BtmHelper.AddBtmTransaction(tx, "TxnID: "+txnId+". Url: "+url);
 
                 return tx;
             }catch(Exception ex){
-                 log.Info("error while reading sql txn "+ex);
+                 log.Error("error while reading sql txn "+ex);
             }
             return null;
         }

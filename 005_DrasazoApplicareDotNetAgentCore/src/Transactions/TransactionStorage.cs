@@ -221,6 +221,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
         {
             try
             {
+                // _lock is the one ReadTransaction holds while it adds to the list.
+                lock (_lock)
                 lock (lockOnUpdate)
                 {
                     ApplicareDataAdapter.updateDataPackets(new List<Transaction>(_prebranch));
@@ -236,9 +238,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
 
         public List<IntellitraceError> getIntellitraceErrors()
         {
-            List<IntellitraceError> retval = new List<IntellitraceError>(_intellitraceErrors);
-            _intellitraceErrors.Clear();
-            return retval;
+            lock (_lock)
+            {
+                List<IntellitraceError> retval = new List<IntellitraceError>(_intellitraceErrors);
+                _intellitraceErrors.Clear();
+                return retval;
+            }
         }
         
         private static string ConvertHistoryTypeToString(TransactionType transactionType)
