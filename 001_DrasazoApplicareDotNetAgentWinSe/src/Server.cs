@@ -39,9 +39,9 @@ namespace Drasazo.Applicare.DotNetAgent.WinServer
             }
             catch (Exception e)
             {
-                // Exceptions are logged but not rethrown, so the service still reports as started
-                // after a failed start.
+                // Logged and rethrown, so the service manager sees the start fail.
                 LoggerWrapper.Instance.LogException(e, EventLogEntryType.Error);
+                throw;
             }
         }
 
@@ -49,10 +49,9 @@ namespace Drasazo.Applicare.DotNetAgent.WinServer
         {
             try
             {
-                // If OnStart failed before the manager was created, this throws and the channel is
-                // never closed.
-                _profilerManager.Stop();
-                _profilerManager.Dispose();
+                // If OnStart failed before the manager was created, only the channel is closed.
+                _profilerManager?.Stop();
+                _profilerManager?.Dispose();
                 _connectionChannel.Close();
             }
             catch (Exception e)

@@ -113,8 +113,9 @@ namespace Drasazo.Applicare.DotNetAgent.Console
                     // Unregisters the console handler first so further signals during teardown do
                     // not reach this method.
                     _consoleEvents.Dispose();
-                    _profilerManager.Stop();
-                    _profilerManager.Dispose();
+                    // A failed Start may have left no manager; the channel is closed all the same.
+                    _profilerManager?.Stop();
+                    _profilerManager?.Dispose();
                     _connectionChannel.Close();
                 }
                 catch (Exception exception)

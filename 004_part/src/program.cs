@@ -41,6 +41,11 @@ class Program
 
         Console.WriteLine("serverName: " + env);
         Console.WriteLine("url: " + baseUrl + "/applicare/agent?q=ping");
+        if (string.IsNullOrEmpty(baseUrl))
+        {
+            Console.WriteLine("Error: no address; give it as the first argument or set applicare.address");
+            return;
+        }
 
         HttpClient httpClient = null;
         if (ignoreSSLError)
