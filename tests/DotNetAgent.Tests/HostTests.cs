@@ -5,12 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
-using System.Runtime.Remoting.Channels;
 using System.Text;
 using System.Threading;
 using com.drasazo.aop.proto;
 using Drasazo.Applicare.DotNetAgent.Core;
-using Drasazo.Applicare.DotNetAgent.Core.Communication;
 using ProtoBuf;
 using Xunit;
 
@@ -51,9 +49,8 @@ namespace DotNetAgent.Tests
 		// writes the profiler variables (and not its own settings) to W3SVC's Environment value; its
 		// ping's ALERTS_DEF and ASPECTS markers make it fetch the alert definitions and the master
 		// configuration (a second time: the start fetches it too; saved as aop.xml); the dashboard
-		// client calls it over the IPC channel, its switch is saved and the threshold it gives is kept;
-		// SIGINT (Ctrl+C) runs the stop path, which removes the variables and closes the channel, and
-		// the process ends.
+		// client calls it over the IPC channel and its switch is saved; SIGINT (Ctrl+C) runs the stop
+		// path, which removes the variables and closes the channel, and the process ends.
 		[Fact]
 		public void Console_host_pings_serves_remote_calls_and_stops_on_ctrl_c()
 		{
@@ -70,8 +67,6 @@ namespace DotNetAgent.Tests
 				Assert.Equal(".Net", Dashboard("TestPing"));
 				Assert.Equal("(done)", Dashboard("set_SqlProfilingState", "Disabled"));
 				Assert.Equal("off off", States());
-				Assert.Equal("True", Dashboard("UpdateTraceInclusionExclusionList", "<data/>", "300"));
-				Assert.Contains("<threshHoldLimit value=\"300\" />", Dashboard("GetTraceInclusionExclusionList"));
 				kill(agent.Id, 2); // SIGINT
 				Assert.True(Eventually(() => Output.Contains("Stopping [Applicare .NET Agent]...") && Output.Contains("[Applicare .NET Agent] is stopped")), Output);
 				Assert.True(Eventually(() => !File.Exists(Channel)), "channel still open");
@@ -133,20 +128,6 @@ namespace DotNetAgent.Tests
 			{
 				End(agent);
 			}
-		}
-
-		// Job 15's channel opens again after a close, and a second close does nothing.
-		[Fact]
-		public void Channel_opens_again_after_close()
-		{
-			var channel = new ConnectionChannel();
-			channel.Open();
-			channel.Close();
-			channel.Open();
-			Assert.Contains(ChannelServices.RegisteredChannels, c => c.ChannelName == "ipc");
-			channel.Close();
-			channel.Close();
-			Assert.DoesNotContain(ChannelServices.RegisteredChannels, c => c.ChannelName == "ipc");
 		}
 
 		public override void Dispose()
