@@ -55,7 +55,7 @@ namespace DotNetAgent.Tests
 		public void Console_host_pings_serves_remote_calls_and_stops_on_ctrl_c()
 		{
 			var services = Process.Start(Path.Combine(Root, "stubs/services/bin/services"));
-			var agent = Mono(_output, Copy("002_DrasazoApplicareDotNetAgentConso", "Console.exe"));
+			var agent = Mono(_output, Copy("Drasazo.Applicare.DotNetAgent.Console", "Console.exe"));
 			try
 			{
 				Assert.True(Eventually(() => Output.Contains("[Applicare .NET Agent] started")), Output);
@@ -90,7 +90,7 @@ namespace DotNetAgent.Tests
 			var traces = Path.Combine(Data, "traces");
 			Directory.CreateDirectory(traces);
 			var agent = Mono(_output, "/usr/lib/mono/4.5/mono-service.exe", "-l:" + lockFile,
-				Copy("001_DrasazoApplicareDotNetAgentWinSe", "WinServer.exe"));
+				Copy("Drasazo.Applicare.DotNetAgent.WinServer", "WinServer.exe"));
 			try
 			{
 				// updateAgentSession is OnStart's last call; mono-service takes TERM only once OnStart
@@ -113,7 +113,7 @@ namespace DotNetAgent.Tests
 		public void Sensors_post_only_the_unpaused_counter()
 		{
 			_ping = "{}";
-			var agent = Mono(_output, Copy("002_DrasazoApplicareDotNetAgentConso", "Console.exe"));
+			var agent = Mono(_output, Copy("Drasazo.Applicare.DotNetAgent.Console", "Console.exe"));
 			try
 			{
 				for (var end = DateTime.Now.AddSeconds(80); Volatile.Read(ref _sensors) == null && DateTime.Now < end; )
