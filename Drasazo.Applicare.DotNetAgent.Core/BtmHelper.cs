@@ -27,7 +27,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         private  static Dictionary<String, Stat> btxmap = new Dictionary<String, Stat>();
         static readonly TraceBuilder _traceBuilder = new TraceBuilder();
 		static List<TransactionProto> _transactions = new List<TransactionProto>();
-        static List<TransactionProto> _intellisenseTxns = new List<TransactionProto>();
+        static List<TransactionProto> _slowTraces = new List<TransactionProto>();
         
 		static readonly object _lock = new object();
 
@@ -140,8 +140,6 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             {
                 foreach (BTDefinition btDef in result)
                 {
-                   int x1 = btDef.slaMax;
-                   int x2 = btDef.slaAvg;
                    Boolean isCaseInsensitive = btDef.isURINotCaseSensitive;
                     if (btDef.isPaused)
                         continue;
@@ -201,7 +199,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         {
             try
             {
-                Drasazo.Applicare.DotNetAgent.Core.Transactions.Stat stat = null;
+                Stat stat = null;
                 long avg;
                 // Request threads share the map, so lookup, add and update run under the lock.
                 lock (_lock)
@@ -212,7 +210,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     }
                     if (stat == null)
                     {
-                        btxmap.Add(transaction.MethodName, new Drasazo.Applicare.DotNetAgent.Core.Transactions.Stat());
+                        btxmap.Add(transaction.MethodName, new Stat());
                         stat = btxmap[transaction.MethodName];
                     }
                     stat.count += 1;
@@ -316,7 +314,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
                 if (isSlowTxn)
                 { // add to list
-                    AddToList(_intellisenseTxns, transaction, 
+                    AddToList(_slowTraces, transaction, 
                         tcProtos, 
                         transaction.MethodName, 
                         true,slowDesc);
@@ -393,13 +391,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     }
                     log.Info(DateTime.Now.ToString() + " Data logged  " + _transactions.Count);
                 }
-                foreach (var txnPr in new List<TransactionProto>(_intellisenseTxns))
+                foreach (var txnPr in new List<TransactionProto>(_slowTraces))
                 {
                     txnList.slowTraces.Add(txnPr);
                 }
 
                 _transactions.Clear();
-                _intellisenseTxns.Clear();
+                _slowTraces.Clear();
                 msgFlag = true;
                 contentSize = 0;
                 

@@ -11,14 +11,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core
     {
         private const int DepthSize = sizeof (short);
         private const int HitsSize = sizeof (uint);
-        private const int startTimeSize = sizeof (uint);
+        private const int StartTimeSize = sizeof (uint);
         private const int DurationSize = sizeof (uint);
         private const int FunctionNameLengthSize = sizeof (int);
 
         private const int DepthOffset = 0;
         private const int HitsOffset = DepthOffset + DepthSize;
-        private const int startTimeOffset = HitsOffset + HitsSize;
-        private const int DurationOffset = startTimeOffset + startTimeSize;
+        private const int StartTimeOffset = HitsOffset + HitsSize;
+        private const int DurationOffset = StartTimeOffset + StartTimeSize;
         private const int FunctionNameLengthOffset = DurationOffset + DurationSize;
 
         private readonly Stream _stream;
@@ -28,13 +28,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         public EventsStream(Stream stream)
         {
             _stream = stream;
-            _attributesBuffer = new byte[DepthSize + HitsSize + startTimeSize + DurationSize + FunctionNameLengthSize];
+            _attributesBuffer = new byte[DepthSize + HitsSize + StartTimeSize + DurationSize + FunctionNameLengthSize];
         }
 
         public string FunctionName { get; private set; }
         public short Depth { get; private set; }
         public uint Hits { get; private set; }
-        public uint startTime { get; private set; }
+        public uint StartTime { get; private set; }
         public uint Duration { get; private set; }
 
         public bool MoveNext()
@@ -60,8 +60,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 var hitsPointer = (uint*) (attributesPointer + HitsOffset);
                 Hits = *hitsPointer;
 
-                var startTimePointer = (uint*) (attributesPointer + startTimeOffset);
-                startTime = *startTimePointer;
+                var startTimePointer = (uint*) (attributesPointer + StartTimeOffset);
+                StartTime = *startTimePointer;
 
                 var durationPointer = (uint*) (attributesPointer + DurationOffset);
                 Duration = *durationPointer;

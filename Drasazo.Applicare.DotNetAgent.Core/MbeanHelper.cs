@@ -59,10 +59,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     {
                         try
                         {
-                            foreach (PerformanceCounter xx in pcc.GetCounters())
+                            foreach (PerformanceCounter counter in pcc.GetCounters())
                             {
-                                mbeanNames.Add(xx.CounterName);
-                                xx.Dispose();
+                                mbeanNames.Add(counter.CounterName);
+                                counter.Dispose();
                             }
 
                         }
@@ -77,10 +77,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             try
                             {
                                 PerformanceCounter[] pf = pcc.GetCounters(s);
-                                foreach (PerformanceCounter xx in pf)
+                                foreach (PerformanceCounter counter in pf)
                                 {
-                                    mbeanNames.Add(xx.CounterName);
-                                    xx.Dispose();
+                                    mbeanNames.Add(counter.CounterName);
+                                    counter.Dispose();
                                 }
                             }
                             catch (Exception e)
@@ -281,10 +281,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             try
                             {
                                 PerformanceCounter[] pf = pcc.GetCounters();
-                                foreach (PerformanceCounter xx in pf)
+                                foreach (PerformanceCounter counter in pf)
                                 {
-                                    mbeanNames.Add(xx.CounterName);
-                                    xx.Dispose();
+                                    mbeanNames.Add(counter.CounterName);
+                                    counter.Dispose();
                                 }
                             }
                             catch (Exception e)
@@ -298,10 +298,10 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                 try
                                 {
                                     PerformanceCounter[] pf = pcc.GetCounters(s);
-                                    foreach (PerformanceCounter xx in pf)
+                                    foreach (PerformanceCounter counter in pf)
                                     {
-                                        mbeanNames.Add(xx.CounterName);
-                                        xx.Dispose();
+                                        mbeanNames.Add(counter.CounterName);
+                                        counter.Dispose();
                                     }
                                 }
                                 catch (Exception e)

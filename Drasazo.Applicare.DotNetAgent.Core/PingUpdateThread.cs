@@ -40,7 +40,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         private static String NETWORK_SNAP = null;
         private static String PROCESS_SNAP = null;
         public static long clientId = 0;
-        private static ThreadStart ap;
+        private static ThreadStart serverInfoUpdate;
         /// <summary>
         /// Starts one background thread that never ends; the host keeps the process alive, so it
         /// can exit once stopped. Calling this twice starts two independent ping loops that share
@@ -67,8 +67,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         // The body is built by string concatenation, so a server name containing a
                         // quote or backslash produces invalid JSON. reqInitTime is local time in
                         // milliseconds since 1970.
-                        String j = "{\"serverName\": \"" + ProfilerManager.serverName + "\", \"reqInitTime\" : \""+ (long)System.DateTime.Now.To1970TimeSpan().TotalMilliseconds+"\"}";
-                        byte[] sendData = Encoding.UTF8.GetBytes(j);
+                        String body = "{\"serverName\": \"" + ProfilerManager.serverName + "\", \"reqInitTime\" : \""+ (long)System.DateTime.Now.To1970TimeSpan().TotalMilliseconds+"\"}";
+                        byte[] sendData = Encoding.UTF8.GetBytes(body);
                         dataStream.Write(sendData, 0, sendData.Length);
                         dataStream.Close();
 
@@ -163,9 +163,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         {
                             // The delegate is built once and cached in a static field, so every
                             // later pass reuses the same closure.
-                            if(ap == null)
+                            if(serverInfoUpdate == null)
                             {
-                                ap = () =>
+                                serverInfoUpdate = () =>
                                 {
                                     try
                                     {
@@ -199,7 +199,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                                     }
                                 };
                             }
-                            new Thread(ap).Start();                            
+                            new Thread(serverInfoUpdate).Start();                            
                         }                        
                     }
                     catch (Exception e)
@@ -223,7 +223,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         /// </summary>
         private bool takeNetworkSnapsAndPost()
         {
-            bool csent = false;
+            bool sent = false;
             try
             {
                 string data;
@@ -235,7 +235,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
                 if (!String.IsNullOrEmpty(data))
                 {
-                    csent = true;
+                    sent = true;
                     Console.WriteLine("url: " + ProfilerManager.dataCollectorUrl + "/data?q=networkSnaps&serverName=" + ProfilerManager.serverName);
                     HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(ProfilerManager.dataCollectorUrl + "/data?q=networkSnaps&serverName=" + ProfilerManager.serverName);
                     webRequest.Timeout = 15000;
@@ -263,7 +263,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 log.Info(DateTime.Now.ToString() + ". Failed to take network snap."+e.Message);
             }
 
-            return csent;
+            return sent;
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
         /// </summary>
         private bool takeProcessesSnapAndPost()
         {
-            bool csent = false;
+            bool sent = false;
             try
             {
                 string data;
@@ -284,7 +284,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
                 if (!String.IsNullOrEmpty(data))
                 {
-                    csent = true;
+                    sent = true;
                     Console.WriteLine("url: " + ProfilerManager.dataCollectorUrl + "/data?q=processesSnaps&serverName=" + ProfilerManager.serverName);
                     HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(ProfilerManager.dataCollectorUrl + "/data?q=processesSnaps&serverName=" + ProfilerManager.serverName);
                     webRequest.Timeout = 15000;
@@ -311,7 +311,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             {
                 log.Info(DateTime.Now.ToString() + ". Failed to take processes snap." + e.Message);
             }
-            return csent;
+            return sent;
         }
 
         /// <summary>
@@ -427,12 +427,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(Configuration.MasterConfUrl);
                 webRequest.Timeout = 15000;
                 webRequest.Method = "GET";
-                HttpWebResponse httpResponse2 = (HttpWebResponse)webRequest.GetResponse();
-                StreamReader sr = new StreamReader(httpResponse2.GetResponseStream());
+                HttpWebResponse httpResponse = (HttpWebResponse)webRequest.GetResponse();
+                StreamReader sr = new StreamReader(httpResponse.GetResponseStream());
                 string resXml = sr.ReadToEnd();
                 sr.Close();
                 sr.Dispose();
-                httpResponse2.Close();
+                httpResponse.Close();
 
                 //Update new profiling state and save aop.xml
                 Drasazo.Applicare.DotNetAgent.Core.ApplicareEntities.Applicare appConfig = Drasazo.Applicare.DotNetAgent.Core.ApplicareEntities.Applicare.Deserialize(resXml);

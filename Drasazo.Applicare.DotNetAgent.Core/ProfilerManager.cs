@@ -78,8 +78,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 			new PingUpdateThread().initialize();
 
 			// The endless loops run on background threads, so a stopped host can exit.
-			Thread intontinitThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread)) { IsBackground = true };
-			intontinitThread.Start();
+			Thread intellitraceErrorsThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread)) { IsBackground = true };
+			intellitraceErrorsThread.Start();
 
 			Thread monitorThread = new Thread(new ThreadStart(updateMonitorData)) { IsBackground = true };
 			monitorThread.Start();
@@ -207,13 +207,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		}
 
 		public String TakeIntellitraceErrors(){
-				List<IntellitraceError> lstString = TransactionStorage.getIntellitraceErrors();
+				List<IntellitraceError> intellitraceErrors = TransactionStorage.getIntellitraceErrors();
 				string jsonstring = "[";
-				for(int i=0; i<lstString.Count; i++)
+				for(int i=0; i<intellitraceErrors.Count; i++)
 				{
 					if(i!=0)
 					jsonstring += ",";
-					jsonstring += lstString[i].getJson();
+					jsonstring += intellitraceErrors[i].getJson();
 				}
 				jsonstring = jsonstring + ']';
 				return jsonstring;
@@ -453,8 +453,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 			Thread transferThread = new Thread(new ThreadStart(checkBtxTransactions)) { IsBackground = true };
 			transferThread.Start();
 
-			Thread jvmtiThread = new Thread(new ThreadStart(jvmtiUpdateThread)) { IsBackground = true };
-			jvmtiThread.Start();
+			Thread dataPacketsThread = new Thread(new ThreadStart(dataPacketsUpdateThread)) { IsBackground = true };
+			dataPacketsThread.Start();
 		}
 
 		public void updateSessionId() {
@@ -545,14 +545,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 			while (true) {
 				try {
 					Thread.Sleep(60000);
-					List<IntellitraceError> lstString = TransactionStorage.getIntellitraceErrors();
+					List<IntellitraceError> intellitraceErrors = TransactionStorage.getIntellitraceErrors();
 
-					if (lstString.Count > 0) {
+					if (intellitraceErrors.Count > 0) {
 						string jsonstring = "[";
-						for (int i = 0; i < lstString.Count; i++) {
+						for (int i = 0; i < intellitraceErrors.Count; i++) {
 							if (i != 0)
 								jsonstring += ",";
-							jsonstring += lstString[i].getJson();
+							jsonstring += intellitraceErrors[i].getJson();
 						}
 						jsonstring = jsonstring + ']';
 						Console.WriteLine("url: " + dataCollectorUrl + "/data?q=intErrorData&serverName=" + serverName);
@@ -579,7 +579,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		}
 
 
-		private void jvmtiUpdateThread() {
+		private void dataPacketsUpdateThread() {
 			while (true) {
 				try {
 					Thread.Sleep(55000);
@@ -667,8 +667,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 
 						new PingUpdateThread().initialize();
 
-						Thread intontinitThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread)) { IsBackground = true };
-						intontinitThread.Start();
+						Thread intellitraceErrorsThread = new Thread(new ThreadStart(updateIntellitraceErrorsThread)) { IsBackground = true };
+						intellitraceErrorsThread.Start();
 
 						Thread monitorThread = new Thread(new ThreadStart(updateMonitorData)) { IsBackground = true };
 						monitorThread.Start();
@@ -746,13 +746,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 				new Thread(() => {
 					try {
 
-						ManagementInfoData jvmManagementInfo = getManagementInfoData();
+						ManagementInfoData memoryManagementInfo = getManagementInfoData();
 						ManagementInfoData appserverManagementInfo = getCurrentAppserverData();
 
 						String dataString = getSessionId() + ";"
-						                                                 + jvmManagementInfo.managementInfo.memory.heapUsage.used + ";"
-						                                                 + (jvmManagementInfo.managementInfo.memory.heapUsage.committed -
-						                                                    jvmManagementInfo.managementInfo.memory.heapUsage.used) + ";"
+						                                                 + memoryManagementInfo.managementInfo.memory.heapUsage.used + ";"
+						                                                 + (memoryManagementInfo.managementInfo.memory.heapUsage.committed -
+						                                                    memoryManagementInfo.managementInfo.memory.heapUsage.used) + ";"
 						                                                 + getCpuUsageDetails() + ";"
 						                                                 + getProcessQueueLength() + ";"
 						                                                 + PageTransactionCollection.getThroughput() + ";"

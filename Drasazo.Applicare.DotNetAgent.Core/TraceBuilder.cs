@@ -27,15 +27,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core
             call.Children.TryGetCall(functionName, out lastCall);
             if (lastCall == null)
             {
-                lastCall = new Call(functionName, eventsStream.Duration, eventsStream.Hits, eventsStream.startTime);
+                lastCall = new Call(functionName, eventsStream.Duration, eventsStream.Hits, eventsStream.StartTime);
                 call.Children.Add(functionName, lastCall);
             }
             else
             {
-                var hits = eventsStream.Hits;
-                var duration = eventsStream.Duration;
-                lastCall.Hits += hits;
-                lastCall.Duration += duration;
+                lastCall.Hits += eventsStream.Hits;
+                lastCall.Duration += eventsStream.Duration;
             }
             return lastCall;
         }

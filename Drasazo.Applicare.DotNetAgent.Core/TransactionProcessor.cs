@@ -156,8 +156,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     ProtoBuf.Serializer.Serialize<com.drasazo.aop.proto.OSHistoryDataList>(outputStream, list);
                 }
 
-                using (System.Net.HttpWebResponse respons = (System.Net.HttpWebResponse)req.GetResponse())
-                using (System.IO.StreamReader reader = new System.IO.StreamReader(respons.GetResponseStream()))
+                using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)req.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
                 {
                     // The body is read to the end and discarded before closing the response.
                     reader.ReadToEnd();
@@ -188,8 +188,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     ProtoBuf.Serializer.Serialize<com.drasazo.aop.proto.DotNetMemHistoryDataList>(outputStream, list);
                 }
 
-                using (System.Net.HttpWebResponse respons = (System.Net.HttpWebResponse)req.GetResponse())
-                using (System.IO.StreamReader reader = new System.IO.StreamReader(respons.GetResponseStream()))
+                using (System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)req.GetResponse())
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(response.GetResponseStream()))
                 {
                     reader.ReadToEnd();
                 }

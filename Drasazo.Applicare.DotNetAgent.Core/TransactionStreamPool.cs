@@ -6,7 +6,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 {
     public class TransactionStreamPool : IDisposable
     {
-        private static readonly log4net.ILog log = LogManager.GetLogger(typeof(ProfileeController));
+        private static readonly log4net.ILog log = LogManager.GetLogger(typeof(TransactionStreamPool));
         private const int StreamsCount = 1;
         private readonly List<TransactionStream> _streams;
 

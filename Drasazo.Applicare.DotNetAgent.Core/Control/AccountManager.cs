@@ -61,32 +61,32 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
 
         public string LookupAccountSid(string accountName)
         {
-            var nameLength = 0;
-            var data = new byte[nameLength];
+            var sidLength = 0;
+            var sid = new byte[sidLength];
 
             var domainLength = 0;
-            var invalidDomainName = new StringBuilder();
+            var domainName = new StringBuilder();
             var use = 0;
 
-            NativeMethods.LookupAccountName(Environment.MachineName, accountName, data, ref nameLength, invalidDomainName, ref domainLength, out use); // Retrieve nameLength and domainLength so as to allocate correct size buffers
-            data = new byte[nameLength];
-            invalidDomainName = new StringBuilder(domainLength);
+            NativeMethods.LookupAccountName(Environment.MachineName, accountName, sid, ref sidLength, domainName, ref domainLength, out use); // Retrieve sidLength and domainLength so as to allocate correct size buffers
+            sid = new byte[sidLength];
+            domainName = new StringBuilder(domainLength);
 
             string accountSid = null;
-            IntPtr array;
+            IntPtr stringSid;
             // A SID string comes back only if the second lookup and the conversion both succeed;
             // otherwise the result is null.
-            if (NativeMethods.LookupAccountName(Environment.MachineName, accountName, data, ref nameLength, invalidDomainName, ref domainLength, out use) && NativeMethods.ConvertSidToStringSidW(data, out array))
+            if (NativeMethods.LookupAccountName(Environment.MachineName, accountName, sid, ref sidLength, domainName, ref domainLength, out use) && NativeMethods.ConvertSidToStringSidW(sid, out stringSid))
             {
                 try
                 {
-                    accountSid = Marshal.PtrToStringUni(array);
+                    accountSid = Marshal.PtrToStringUni(stringSid);
                 }
                 finally
                 {
                     // Windows allocates the string buffer, and it must be released with LocalFree
                     // once it has been copied.
-                    NativeMethods.LocalFree(array);
+                    NativeMethods.LocalFree(stringSid);
                 }
             }
             return accountSid;
@@ -97,12 +97,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
             // HKEY_USERS holds only loaded profile hives. If the key cannot be opened, nothing is
             // written.
             var root = Registry.Users;
-            using (var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true))
-            if (localMachineKey != null)
+            using (var environmentKey = root.OpenSubKey(accountSid + "\\Environment", true))
+            if (environmentKey != null)
             {
                 foreach (DictionaryEntry variable in variables)
                 {
-                    localMachineKey.SetValue((string)variable.Key, variable.Value);
+                    environmentKey.SetValue((string)variable.Key, variable.Value);
                 }
             }
         }
@@ -110,13 +110,13 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
         public void RemoveEnvironmentVariables(string accountSid, StringDictionary variables)
         {
             var root = Registry.Users;
-            using (var localMachineKey = root.OpenSubKey(accountSid + "\\Environment", true))
-            if (localMachineKey != null)
+            using (var environmentKey = root.OpenSubKey(accountSid + "\\Environment", true))
+            if (environmentKey != null)
             {
                 foreach (DictionaryEntry variable in variables)
                 {
                     // false makes a missing value be ignored instead of throwing.
-                    localMachineKey.DeleteValue((string)variable.Key, false);
+                    environmentKey.DeleteValue((string)variable.Key, false);
                 }
             }
         }

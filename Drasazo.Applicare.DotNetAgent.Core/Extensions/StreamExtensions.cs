@@ -19,8 +19,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
             var stringSize = stream.ReadInt();
             var buffer = new byte[stringSize];
             stream.ReadFull(buffer);
-            var unicodeString = Encoding.Unicode.GetString(buffer);
-            return unicodeString;
+            return Encoding.Unicode.GetString(buffer);
         }
 
         public static DateTime ReadDateTime(this Stream stream)
@@ -28,14 +27,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
             var year = stream.ReadShort();
             var month = stream.ReadShort();
             var day = stream.ReadShort();
-            var minute = stream.ReadShort();
             var hour = stream.ReadShort();
+            var minute = stream.ReadShort();
             var second = stream.ReadShort();
             var millis = stream.ReadShort();
-            // The shorts pass to the DateTime constructor in the order they are read, so the
-            // fourth value lands in the hour slot and the fifth in minutes.
-            var result = new DateTime(year, month, day, minute, hour, second, millis);
-            return result;
+            return new DateTime(year, month, day, hour, minute, second, millis);
         }
 
         public static short ReadShort(this Stream stream)
@@ -79,9 +75,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
             var structureType = typeof (T);
             // The buffer is pinned so PtrToStructure can read it at a fixed address; a throw
             // before Free leaves the handle allocated.
-            var buffeHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-            var structure = (T) Marshal.PtrToStructure(buffeHandle.AddrOfPinnedObject(), structureType);
-            buffeHandle.Free();
+            var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            var structure = (T) Marshal.PtrToStructure(bufferHandle.AddrOfPinnedObject(), structureType);
+            bufferHandle.Free();
             return structure;
         }
 
@@ -129,9 +125,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Extensions
         public static T ConvertToStruct<T>(byte[] buffer) where T : struct
         {
             var structureType = typeof (T);
-            var buffeHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
-            var structure = (T) Marshal.PtrToStructure(buffeHandle.AddrOfPinnedObject(), structureType);
-            buffeHandle.Free();
+            var bufferHandle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            var structure = (T) Marshal.PtrToStructure(bufferHandle.AddrOfPinnedObject(), structureType);
+            bufferHandle.Free();
             return structure;
         }
 

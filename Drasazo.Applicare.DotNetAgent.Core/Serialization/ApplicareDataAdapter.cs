@@ -37,8 +37,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
             // past the cap.
             if (dataPacketList.Count < 100000)
             {
-                var convertDataPackets = ConvertDataPackets(transactions);
-                dataPacketList.AddRange(convertDataPackets);
+                dataPacketList.AddRange(ConvertDataPackets(transactions));
             }
             else
             {
@@ -270,7 +269,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
         /// Returns the first definition, in list order, that is not paused and has a URI contained
         /// in "/" plus the method name; matching is by substring, not by whole path.
         /// </summary>
-        private BTDefinition getBtx(BTDefinitions result, String p)
+        private BTDefinition getBtx(BTDefinitions result, String methodName)
         {
 
             foreach (var btx in result)
@@ -284,14 +283,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
                         {
                             if (urinotcase)
                             {
-                                if (("/" + p).ToLower().Contains(uri.uri.ToLower()))
+                                if (("/" + methodName).ToLower().Contains(uri.uri.ToLower()))
                                 {
                                     return btx;
                                 }
                             }
                             else
                             {
-                                if (("/" + p).Contains(uri.uri))
+                                if (("/" + methodName).Contains(uri.uri))
                                 {
                                     return btx;
                                 }
@@ -358,14 +357,14 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
         /// </summary>
         private IEnumerable<com.drasazo.aop.proto.TraceContextProto> ConvertChildrenRecursive(Call call)
         {
-            var stack = new List<com.drasazo.aop.proto.TraceContextProto>();
+            var contexts = new List<com.drasazo.aop.proto.TraceContextProto>();
             foreach (var callChild in call.Children)
             {
                 var context = ConvertCall(callChild);
                 context.children.AddRange(ConvertChildrenRecursive(callChild));
-                stack.Add(context);
+                contexts.Add(context);
             }
-            return stack;
+            return contexts;
         }
 
         private com.drasazo.aop.proto.TraceContextProto ConvertCall(Call call)

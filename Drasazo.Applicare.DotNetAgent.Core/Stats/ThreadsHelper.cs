@@ -32,8 +32,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
         public int getBusyThreads()
         {
             int busyThreadsCount = 0;
-            Process[] pName = Process.GetProcessesByName("w3wp");
-            foreach (Process p in pName)
+            Process[] processes = Process.GetProcessesByName("w3wp");
+            foreach (Process p in processes)
             using (p)
             {
                 ProcessThreadCollection allThreads = p.Threads;
@@ -54,8 +54,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
             ThreadsInfo threadsInfo = new ThreadsInfo();
             threadsInfo.threadcount = 0;
             threadsInfo.totalUserMs = 0;
-            Process[] pName = Process.GetProcessesByName("w3wp");
-            foreach (Process p in pName)
+            Process[] processes = Process.GetProcessesByName("w3wp");
+            foreach (Process p in processes)
             using (p)
             {
                 ProcessThreadCollection allThreads = p.Threads;

@@ -96,7 +96,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
                         string payload = requestBody;
                         try
                         {
-                            var openCount = 0;
+                            var closeCount = 0;
                             var shift = 0;
                             do
                             {
@@ -104,9 +104,9 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
                                 if(shift > 0)
                                 {
                                     shift++;
-                                    openCount++;
-                                    var countClose = requestBody.Substring(0, shift).Count(x => x == '{');
-                                    if (countClose == openCount)
+                                    closeCount++;
+                                    var openCount = requestBody.Substring(0, shift).Count(x => x == '{');
+                                    if (openCount == closeCount)
                                         break;
                                 }
                             } while (shift > 0);
@@ -160,9 +160,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
             // made again if it has gone, so the write cannot lose the transaction.
             var fileName = "http/Http";
             Directory.CreateDirectory("http");
-            var timeNowF = DateTime.Now;
-            var minutes = timeNowF.Minute;
-            File.AppendAllText(fileName + minutes + ".txt",
+            File.AppendAllText(fileName + DateTime.Now.Minute + ".txt",
                 date.ToString("MM/dd/yyyy:HH:mm:ss") + " " +
                 time + " " + method + "\n");
 
