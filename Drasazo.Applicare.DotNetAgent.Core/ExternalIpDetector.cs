@@ -27,8 +27,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                     }
                 }
                 // Only '\n' is removed; other whitespace stays.
-                var res = ip.Replace("\n", "");
-                return res;
+                return ip.Replace("\n", "");
             }
             catch (Exception)
             {

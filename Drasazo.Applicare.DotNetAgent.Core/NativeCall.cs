@@ -42,7 +42,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		{
 			fixed (byte* d = @event)
 			{
-				return *(short*)(d + 4);
+				return *(short*)(d + DepthOffset);
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		{
 			fixed (byte* d = @event)
 			{
-				return *(uint*)(d + 6);
+				return *(uint*)(d + HitsOffset);
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		{
 			fixed (byte* d = @event)
 			{
-				return *(uint*)(d + 10);
+				return *(uint*)(d + DurationOffset);
 			}
 		}
 
@@ -68,11 +68,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core
 		/// </summary>
 		public static byte[] Read(Stream stream)
 		{
-			if (stream.Position + 14 > stream.Length)
+			if (stream.Position + Size > stream.Length)
 			{
 				return null;
 			}
-			byte[] array = new byte[14];
+			byte[] array = new byte[Size];
 			// The return count of Read is not checked, so a stream that returns fewer bytes leaves
 			// the tail of the array zero.
 			stream.Read(array, 0, array.Length);

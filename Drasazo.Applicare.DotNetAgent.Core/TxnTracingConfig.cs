@@ -1,9 +1,3 @@
-using System.Web;
-using log4net;
-using System.Net.Sockets;
-using IO2 = System.IO;
-using System.Xml.Serialization;
-
 namespace Drasazo.Applicare.DotNetAgent.Core
 {
 	public class TxnTracingConfig

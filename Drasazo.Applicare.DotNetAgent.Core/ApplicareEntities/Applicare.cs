@@ -88,8 +88,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.ApplicareEntities
         {
             var serializer = new XmlSerializer(typeof(Applicare));
             var stringReader = new StringReader(value);
-            var applicare = (Applicare)serializer.Deserialize( stringReader );
-            return applicare;
+            return (Applicare)serializer.Deserialize( stringReader );
         } 
         
         public static string Serialize(Applicare applicare)

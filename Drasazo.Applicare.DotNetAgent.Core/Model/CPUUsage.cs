@@ -11,8 +11,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Model
     {
         public CPUUsage()
         {
-            int[] valuesArray = new int[4];
-            values = valuesArray;
+            values = new int[4];
         }
 
         [XmlElement("int")]

@@ -137,15 +137,12 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
 
         public static string FriendlyName()
         {
-            string ProductName = HKLM_GetString("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "ProductName");
-            return ProductName;
+            return HKLM_GetString("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "ProductName");
         }
 
         public static string getOsVersion()
         {
-            System.OperatingSystem os = Environment.OSVersion;
-
-            return os.VersionString;
+            return Environment.OSVersion.VersionString;
         }
 
         /// <summary>

@@ -294,13 +294,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Stats
 		/// </summary>
 		public int getCpuUsageDetails()
 		{
-            int res;
             lock (_lock)
             {
                 try
                 {
-                    res = (int)cpuCounter.NextValue();
-                    return res;
+                    return (int)cpuCounter.NextValue();
                 }
                 catch (System.Exception e)
                 {

@@ -21,7 +21,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
         private SqlTransactionCollection _sqlTransactions;
         private ProfilerDataLocator locator;
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(TransactionStorage));
-        private static Dictionary<string, List<Applicare.DotNetAgent.Core.Model.Counter>> _counterData;
+        private static Dictionary<string, List<Counter>> _counterData;
         private static HashSet<string> _excludedAssemblies = new HashSet<string>();
         private static HashSet<string> _includedAssemblies = new HashSet<string>();
         private string _serverName;
@@ -39,7 +39,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
             Directory.CreateDirectory("sql");
             _prebranch = new List<Transaction>();
             _intellitraceErrors = new List<IntellitraceError>();
-            _counterData = new Dictionary<string, List<Applicare.DotNetAgent.Core.Model.Counter>>();
+            _counterData = new Dictionary<string, List<Counter>>();
             _serverName = MachineNameProvider.MachineName;
         }
         public override object InitializeLifetimeService()
@@ -148,24 +148,24 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
             lock (_syncCounter)
             {
                 var record = fromSys + toSys + type;
-                List<Applicare.DotNetAgent.Core.Model.Counter> counterValues = null;
+                List<Counter> counterValues = null;
                 if (_counterData.ContainsKey(record))
                 {
                     counterValues = _counterData[record];
                 }
                 else
                 {
-                    _counterData.Add(record, new List<Applicare.DotNetAgent.Core.Model.Counter>());
+                    _counterData.Add(record, new List<Counter>());
                     counterValues = _counterData[record];
                 }
-                Applicare.DotNetAgent.Core.Model.Counter counter;
+                Counter counter;
                 if (counterValues.Count > 0 && (counterValues[0].sysTime + 60000 >= CurrentTimeInMs()))
                 {
                     counter = counterValues[0];
                 }
                 else
                 {
-                    counter = new Applicare.DotNetAgent.Core.Model.Counter();
+                    counter = new Counter();
                     counter.fromSys = fromSys;
                     counter.toSys = toSys;
                     counter.type = type;
@@ -188,7 +188,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Transactions
 
         public string GetSysCallStatus()
         {
-            List<Applicare.DotNetAgent.Core.Model.Counter> curMinutesLastValuesCopy = new List<Applicare.DotNetAgent.Core.Model.Counter>();
+            List<Counter> curMinutesLastValuesCopy = new List<Counter>();
             lock (_syncCounter)
             {
                 foreach (var srcLists in _counterData) 
