@@ -15,7 +15,7 @@ class Program
         };
 
         string baseUrl = null;
-        string env = null;
+        string serverName = null;
         bool ignoreSSLError = false;
 
         if (args.Length > 0)
@@ -32,14 +32,14 @@ class Program
         }
         if (args.Length > 1)
         {
-            env = args[1];
+            serverName = args[1];
         }
-        if (string.IsNullOrEmpty(env))
+        if (string.IsNullOrEmpty(serverName))
         {
-            env = Environment.GetEnvironmentVariable("applicare.agent.name");
+            serverName = Environment.GetEnvironmentVariable("applicare.agent.name");
         }
 
-        Console.WriteLine("serverName: " + env);
+        Console.WriteLine("serverName: " + serverName);
         Console.WriteLine("url: " + baseUrl + "/applicare/agent?q=ping");
         if (string.IsNullOrEmpty(baseUrl))
         {
@@ -58,7 +58,7 @@ class Program
         }
         httpClient.DefaultRequestHeaders.Add("token", "YOUR_TOKEN");
         Uri uri = new Uri(baseUrl + "/applicare/agent?q=ping");
-        string inputJson = "{\"serverName\": \"" + env + "\", \"reqInitTime\" : \"" + ((long)DateTime.Now.To1970TimeSpan().TotalMilliseconds).ToString() + "\"}";
+        string inputJson = "{\"serverName\": \"" + serverName + "\", \"reqInitTime\" : \"" + ((long)DateTime.Now.To1970TimeSpan().TotalMilliseconds).ToString() + "\"}";
         HttpContent httpContent = new StringContent(inputJson, Encoding.UTF8, "application/json");
 
         var res = httpClient.PostAsync(uri,httpContent).Result.Content.ReadAsStringAsync().Result;
