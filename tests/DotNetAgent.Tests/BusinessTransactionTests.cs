@@ -40,7 +40,7 @@ namespace DotNetAgent.Tests
 			Assert.Equal(expected, found == null ? null : found.name);
 		}
 
-		// Job 10: definitions are fetched into btm.config, and a page request that matches one is kept
+		// Definitions are fetched into btm.config, and a page request that matches one is kept
 		// (with its parameters) for the next btmData post; the batch is taken once.
 		[Fact]
 		public void Fetched_definitions_keep_matching_pages()

@@ -13,7 +13,7 @@ namespace DotNetAgent.Tests
 {
 	public class HistoryTests : TempDirTest
 	{
-		// Job 12: the current OS and heap samples become the osHistData and heapHistData posts (as
+		// The current OS and heap samples become the osHistData and heapHistData posts (as
 		// the processor builds them), stamped with the session and the agent name.
 		[Fact]
 		public void Os_and_heap_samples_become_posts()
@@ -39,7 +39,7 @@ namespace DotNetAgent.Tests
 			Assert.All(held, list => Assert.Single(list));
 		}
 
-		// Job 15 mbeans: a real-time rate counter polled twice reports the rate between the polls.
+		// Mbeans: a real-time rate counter polled twice reports the rate between the polls.
 		[Fact]
 		public void Realtime_counter_reports_a_rate_between_polls()
 		{

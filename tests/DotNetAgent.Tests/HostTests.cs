@@ -45,7 +45,7 @@ namespace DotNetAgent.Tests
 		string Channel => Path.Combine(Tmp, "DrasazoNetProfilerServer"); // the IPC channel's socket
 		string Output { get { lock (_output) return _output.ToString(); } }
 
-		// Jobs 2, 9, 15 and 16: the console host starts and, with the services stand-in running,
+		// The console host starts and, with the services stand-in running,
 		// writes the profiler variables (and not its own settings) to W3SVC's Environment value; its
 		// ping's ALERTS_DEF and ASPECTS markers make it fetch the alert definitions and the master
 		// configuration (a second time: the start fetches it too; saved as aop.xml); the dashboard
@@ -81,7 +81,7 @@ namespace DotNetAgent.Tests
 			}
 		}
 
-		// Job 1: mono-service starts the service host (ping sent, remote calls served); TERM runs OnStop,
+		// mono-service starts the service host (ping sent, remote calls served); TERM runs OnStop,
 		// which clears the traces and closes the channel, and mono-service removes its lock file.
 		[Fact]
 		public void Service_host_starts_and_stops_under_mono_service()
@@ -106,8 +106,8 @@ namespace DotNetAgent.Tests
 			}
 		}
 
-		// Job 13: the sensor job samples the unpaused counter of the list it fetched each second and
-		// posts the values after a minute; the paused counter is never sampled. Job 9: a ping answered
+		// The sensor job samples the unpaused counter of the list it fetched each second and
+		// posts the values after a minute; the paused counter is never sampled. A ping answered
 		// with an empty object still asks for the server info.
 		[Fact]
 		public void Sensors_post_only_the_unpaused_counter()

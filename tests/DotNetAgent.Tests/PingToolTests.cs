@@ -6,7 +6,7 @@ namespace DotNetAgent.Tests
 {
 	public class PingToolTests : TempDirTest
 	{
-		// Job 3: each ping tool posts the server name to the ping URL (from its arguments, or from
+		// Each ping tool posts the server name to the ping URL (from its arguments, or from
 		// the applicare.address and applicare.agent.name settings) and prints the server's reply.
 		[Theory]
 		[InlineData("HttpTest.exe", true)]

@@ -11,7 +11,7 @@ namespace DotNetAgent.Tests
 {
 	public class ProfiledProcessTests : TempDirTest
 	{
-		// Jobs 4, 5 and 6 through the pipes, the test playing the profiled process: the handshake
+		// Through the pipes, the test playing the profiled process: the handshake
 		// sends threshold, depth, server name and the inclusion list; the controller sends the
 		// switches, carries a record into storage, passes on a switch change, is replaced when its
 		// process id greets again, and is removed when the process closes its pipe.

@@ -8,7 +8,7 @@ namespace DotNetAgent.Tests
 {
 	public class SettingsTests : TempDirTest
 	{
-		// Job 6: the switches saved by one data locator are loaded by the next (the agent's next
+		// The switches saved by one data locator are loaded by the next (the agent's next
 		// run); Clear removes the traces but keeps the switches.
 		[Fact]
 		public void Switch_states_survive_restart_and_clear()
@@ -38,7 +38,7 @@ namespace DotNetAgent.Tests
 			Assert.Equal(new[] { ProfilerState.Enabled, ProfilerState.Enabled }, new[] { http, sql });
 		}
 
-		// Job 7 (master configuration, aop.xml): a server's own aspects win over the global ones, an
+		// Master configuration (aop.xml): a server's own aspects win over the global ones, an
 		// override with no aspects turns everything off, and a server in neither list is off.
 		[Theory]
 		[InlineData("web1", "http sql eum")]
@@ -57,7 +57,7 @@ namespace DotNetAgent.Tests
 			Assert.Equal(expected, on.Trim());
 		}
 
-		// Job 14: the alert rule; numbers compare as numbers, otherwise as text.
+		// The alert rule; numbers compare as numbers, otherwise as text.
 		[Theory]
 		[InlineData("greater than", "91", "90", true)]
 		[InlineData("greater than", "9", "10", false)]

@@ -56,7 +56,7 @@ namespace DotNetAgent.Tests
 	}
 
 	/// <summary>
-	/// Records laid out as the profiled process sends them (see transaction-layouts.md).
+	/// Records laid out as the profiled process sends them, in the field order the ReadTransaction methods read.
 	/// </summary>
 	static class Rec
 	{

@@ -9,7 +9,7 @@ namespace DotNetAgent.Tests
 {
 	public class TraceListTests : TempDirTest
 	{
-		// Job 9/15 trace lists: an update replaces both lists and the threshold; the list handed out
+		// Trace lists: an update replaces both lists and the threshold; the list handed out
 		// adds the assemblies the profiled process reported, an assembly in both ends up excluded;
 		// malformed XML is answered false.
 		[Fact]
@@ -33,7 +33,7 @@ namespace DotNetAgent.Tests
 			Assert.False(ExclusionsProvider.UpdateTraceInclusionsExclusionsList("<data><exclusions>"));
 		}
 
-		// Job 8: the collector URL answered by the server is taken and saved in Applicare.props; a
+		// The collector URL answered by the server is taken and saved in Applicare.props; a
 		// later answer that is not a URL falls back to the saved one.
 		[Fact]
 		public void Collector_url_is_taken_saved_and_reloaded()

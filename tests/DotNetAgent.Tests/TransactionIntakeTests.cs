@@ -28,7 +28,7 @@ namespace DotNetAgent.Tests
 				_storage.ReadTransaction(new MemoryStream(r));
 		}
 
-		// Job 5: every record kind reaches its group; errored ones become intellitrace errors
+		// Every record kind reaches its group; errored ones become intellitrace errors
 		// (taken once); all become data packets; assemblies fill their lists; http/ and sql/ logs.
 		[Fact]
 		public void Records_reach_groups_errors_packets_lists_and_logs()
