@@ -226,8 +226,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 /*Triple Avg*/
                 bool isSlowTxn = transaction.Duration > (avg * 3);
                 // Configurable multiple; the message text says 3x whatever slowTime is.
-                bool isSlowTxn1 = transaction.Duration > (avg * TxnTracingConfig.slowTime);
-                string slowDesc =  isSlowTxn1?("Call time of "+ transaction.Duration + " ms > 3x average duration " +avg+ " ms. "+(slowDescription!=null?slowDescription:"")):"-";
+                bool isSlowerThanSlowTime = transaction.Duration > (avg * TxnTracingConfig.slowTime);
+                string slowDesc =  isSlowerThanSlowTime?("Call time of "+ transaction.Duration + " ms > 3x average duration " +avg+ " ms. "+(slowDescription!=null?slowDescription:"")):"-";
                    
                 if(slowDesc.Length > 150){
                      slowDesc = slowDesc.Substring(0,150);
@@ -247,7 +247,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                         var boolSlaMaxCondition = (BtmObj.slaMax > 0 && transaction.Duration > BtmObj.slaMax);
                         var boolErroredTransaction = transaction.HasError;
 
-                        var isCaptureTransaction = isSlowTxn1 || boolErroredTransaction || boolSlaMaxCondition || boolSlaAvgCondition;
+                        var isCaptureTransaction = isSlowerThanSlowTime || boolErroredTransaction || boolSlaMaxCondition || boolSlaAvgCondition;
                         // With ignoreSuccessful set, only slow, failed or SLA-breaching calls are
                         // kept.
                         if(!TxnTracingConfig.ignoreSuccessful || isCaptureTransaction){
@@ -262,7 +262,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                             // When no only* filter is on, every kept call gets its trace.
                             if (onlySlowTxn || onlyFailedTxn || onlyAvgTxn || onlyMaxTxn)
                             {
-                                isContextAdded = ((onlySlowTxn && isSlowTxn1) ||
+                                isContextAdded = ((onlySlowTxn && isSlowerThanSlowTime) ||
                                     (onlyFailedTxn && boolErroredTransaction) ||
                                     (onlyAvgTxn && boolSlaAvgCondition) ||
                                     (onlyMaxTxn && boolSlaMaxCondition));
@@ -309,7 +309,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core
                 {
                     // The trace is attached only when the filters chose it, even if it was built
                     // for the slow list.
-                    AddToList(_transactions, transaction, isContextAdded?tcProtos:null, btxName, isSlowTxn1,slowDesc);
+                    AddToList(_transactions, transaction, isContextAdded?tcProtos:null, btxName, isSlowerThanSlowTime,slowDesc);
                 }
 
                 if (isSlowTxn)

@@ -26,8 +26,8 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
         {
             _variables = new StringDictionary();
 
-            var enableCLR1 = true;
-            var enableCLR2 = true;
+            var enableCorProfiling = true;
+            var enableCoreClrProfiling = true;
 
             // Any failure while creating or reading the file leaves both profilers enabled.
             try
@@ -54,11 +54,11 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
                     {
                         if ("COR_ENABLE_PROFILING=false".Equals(property.Trim()))
                         {
-                            enableCLR1 = false;
+                            enableCorProfiling = false;
                         }
                         else if ("CORECLR_ENABLE_PROFILING=false".Equals(property.Trim()))
                         {
-                            enableCLR2 = false;
+                            enableCoreClrProfiling = false;
                         }
                         else if ("PROFILE_ALL_PACKAGES=true".Equals(property.Trim()))
                         {
@@ -73,7 +73,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
             }
             
             // COR_ENABLE_PROFILING
-            if (enableCLR1)
+            if (enableCorProfiling)
             {
                 _variables.Add("COR_ENABLE_PROFILING", "0x1");
             }
@@ -88,7 +88,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Control
             _variables.Add("COR_PROFILER", "{AD0AB006-9F79-43F1-B5CF-26768A70E789}");
 
             // CORECLR_ENABLE_PROFILING
-            if (enableCLR2)
+            if (enableCoreClrProfiling)
             {
                 _variables.Add("CORECLR_ENABLE_PROFILING", "0x1");
             }
