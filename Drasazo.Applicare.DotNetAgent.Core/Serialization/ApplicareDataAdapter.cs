@@ -187,7 +187,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
                     }
                     packet.name = btx.name;
                     packet.methodName = transaction.MethodName;
-                    packet.slow = (slow);
+                    packet.slow = slow;
                     packet.slowDesc = "-";
                     packet.ip = transaction.Ip;
                     packet.startTime = transaction.StartTime;
@@ -373,7 +373,7 @@ namespace Drasazo.Applicare.DotNetAgent.Core.Serialization
             {
                 count = (int) call.Hits,
                 name = call.FunctionName,
-                time = (long) call.Duration
+                time = call.Duration
             };
         }
     }
